@@ -1,0 +1,137 @@
+using System;
+using Yanesdk.Std;
+using Yanesdk.System;
+
+namespace ab2
+{
+	public class Axis3 : IDisposable
+	{
+		public float x;
+		public float y;
+		public float z;
+		
+		//  $B%3%s%9%H%i%/%?(B
+		public Axis3(float ax, float ay, float az)
+		{
+			x = ax;
+			y = ay;
+			z = az;
+		}
+
+		//  $B%G%U%)%k%H%3%s%9%H%i%/%?(B
+		public Axis3()
+		{
+			x = 0f;
+			y = 0f;
+			z = 0f;
+		}
+
+		//  $B%G%9%H%i%/%?(B
+		private void Destroy()
+		{
+
+		}
+
+		public void Set(float ax, float ay, float az)
+		{
+			x = ax;
+			y = ay;
+			z = az;
+		}
+		
+		public void Copy(Axis3 s)
+		{
+			x = s.x;
+			y = s.y;
+			z = s.z;
+		}
+		
+		public void Mul(Axis3 a, float v)
+		{
+			x = (float)((double)a.x * (double)v);
+			y = (float)((double)a.y * (double)v);
+			z = (float)((double)a.z * (double)v);
+		}
+
+		public void Div(float v)
+		{
+			x = (float)((double)x / (double)v);
+			y = (float)((double)y / (double)v);
+			z = (float)((double)z / (double)v);
+		}
+
+		public void Sub(Axis3 a)
+		{
+			x = (float)((double)x - (double)a.x);
+			y = (float)((double)y - (double)a.y);
+			z = (float)((double)z - (double)a.z);
+		}
+
+		public void Pls(Axis3 a)
+		{
+			x = (float)((double)a.x + (double)x);
+			y = (float)((double)a.y + (double)y);
+			z = (float)((double)a.z + (double)z);
+		}
+
+		public void op_AdditionAssignment(Axis3 a)
+		{
+			Pls(a);
+		}
+
+		/// <summary>
+		/// Sets each component to a random value in a ± r, in steps of 0.001. With a=10 and r=1 it
+		/// draws 0..2000, divides by 1000 and gives 9.000 to 11.000.
+		/// </summary>
+		public void Range(Axis3 a, Axis3 r)
+		{
+		    Axis3 ta = null;
+		    Axis3 tmp = new Axis3();
+		    bool flag = false;
+		
+		    try
+			{
+				ta = tmp;
+				ta.Mul(r, 2000f);
+				ta.Rand();
+				ta.Div(1000f);
+				x = a.x;
+				y = a.y;
+				z = a.z;
+				Sub(r);
+				Pls(ta);
+				flag = true;
+			}
+			finally
+			{
+				if (!flag)
+				{
+					((System.IDisposable)ta).Dispose();
+				}
+			}
+			((System.IDisposable)ta).Dispose();
+		}
+
+		/// <summary>
+		/// Each component becomes an integer from 0 up to its value rounded down: x=5.7 gives 0 to
+		/// 5, and x=0 always gives 0.
+		/// </summary>
+		public void Rand()
+		{
+			x = (float)(double)((uint)(int)CAb2System.GetRand().GetRand() % (uint)(x + 1.0));
+			y = (float)(double)((uint)(int)CAb2System.GetRand().GetRand() % (uint)(y + 1.0));
+			z = (float)(double)((uint)(int)CAb2System.GetRand().GetRand() % (uint)(z + 1.0));
+		}
+		
+		//  $B%G%9%H%i%/%?(B
+		protected virtual void Dispose(bool a)
+		{
+		}
+		
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

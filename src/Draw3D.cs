@@ -1,0 +1,110 @@
+using System;
+using OpenGl;
+
+namespace ab2
+{
+	internal class Draw3D : DrawBase
+	{
+		private ModelData m_model;
+
+		private float[,] a_vtx;
+
+		private uint[] a_idx;
+
+		private int m_z;
+
+		private int m_num;
+
+		private float m_ax;
+
+		private float m_ay;
+
+		private float m_az;
+
+		private float m_sx;
+
+		private float m_sy;
+
+		private float m_sz;
+
+		/// <summary>
+		/// Draws the model with depth test and alpha test on, in an orthographic 800 by 600 view
+		/// with the y axis pointing down.
+		/// </summary>
+		public override unsafe void Draw()
+		{
+			Gl.glEnable(2929u);
+			Gl.glEnable(3008u);
+			// Alpha test passes only fragments with alpha above 0, so fully transparent texels
+			// leave depth untouched.
+			Gl.glAlphaFunc(516u, 0f);
+			Gl.glMatrixMode(5889u);
+			Gl.glPushMatrix();
+			Gl.glLoadIdentity();
+			Gl.glOrtho(0.0, 800.0, 600.0, 0.0, 0.1, 4000.0);
+			Glu.gluLookAt(0.0, 0.0, 1000.0, 0.0, 0.0, -1.0, 0.0, 1.0, 0.0);
+			Gl.glMatrixMode(5888u);
+			Gl.glPushMatrix();
+			Gl.glLoadIdentity();
+			// Order is translate, then rotate X, Y, Z, then scale, so scaling applies to the model
+			// first and rotations around its own origin.
+			Gl.glTranslatef(m_x, m_y, m_z);
+			Gl.glRotatef(m_ax, 1f, 0f, 0f);
+			Gl.glRotatef(m_ay, 0f, 1f, 0f);
+			Gl.glRotatef(m_az, 0f, 0f, 1f);
+			Gl.glScalef(m_sx, m_sy, m_sz);
+			ModelData model = m_model;
+			int colDim = model.GetColDim();
+			if (colDim != 0 && model.GetColor() != null)
+			{
+				Gl.glEnableClientState(32886u);
+				Gl.glColorPointer(colDim, 5126u, 0, (IntPtr)model.GetColor());
+			}
+			ModelData model2 = m_model;
+			if (model2.GetTexNum() != 0 && model2.GetTexVertex() != null)
+			{
+				model2.Bind();
+				Gl.glEnableClientState(32888u);
+				Gl.glTexCoordPointer(2, 5126u, 0, (IntPtr)model2.GetTexVertex());
+			}
+			if (m_model.GetBlend() == Blend.ADD)
+			{
+				CAb2System.GetScr().BlendAddColorAlpha();
+			}
+			Gl.glVertexPointer(3, 5126u, 0, (IntPtr)m_model.GetVertex());
+			// Draws the index list as triangles with 32-bit unsigned indices.
+			Gl.glDrawElements(7u, m_model.GetIndexNum(), 5125u, (IntPtr)m_model.GetIndex());
+			// Client states enabled above are disabled under the same conditions so later draws
+			// are not affected.
+			if (colDim != 0 && m_model.GetColor() != null)
+			{
+				Gl.glDisableClientState(32886u);
+			}
+			ModelData model3 = m_model;
+			if (model3.GetTexNum() != 0 && model3.GetTexVertex() != null)
+			{
+				model3.Unbind();
+				Gl.glDisableClientState(32888u);
+			}
+			// Color is reset to white and both matrices popped in reverse order, restoring the
+			// state seen on entry.
+			Gl.glColor3d(1.0, 1.0, 1.0);
+			Gl.glPopMatrix();
+			Gl.glMatrixMode(5889u);
+			Gl.glPopMatrix();
+			Gl.glMatrixMode(5888u);
+			Gl.glDisable(2929u);
+			Gl.glDisable(3008u);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				base.Dispose(true);
+				return;
+			}
+			base.Dispose(false);
+		}
+	}
+}

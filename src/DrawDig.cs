@@ -1,0 +1,57 @@
+using Yanesdk.Draw;
+
+namespace ab2
+{
+	internal class DrawDig : DrawBase
+	{
+		protected int m_n;
+
+		protected int m_size;
+
+		protected int m_alpha;
+
+		protected float m_scale;
+
+		protected bool b_plus;
+
+		protected Size p_size;
+
+		/// <summary>
+		/// A given size overrides m_size; m_size 0, 1, 2 selects the large, medium or small digit
+		/// set, other values draw nothing.
+		/// </summary>
+		public override void Draw()
+		{
+			// Set before either branch so the flag applies to the sized draw as well.
+			CDrawString.Get().SetPlus(b_plus);
+			Size size = p_size;
+			if (size != null)
+			{
+				CDrawString.Get().DrawDigit(m_n, m_x, m_y, m_alpha, size);
+				return;
+			}
+			switch (m_size)
+			{
+			case 0:
+				CDrawString.Get().DrawDigitL(m_n, m_x, m_y, m_alpha, m_scale);
+				break;
+			case 1:
+				CDrawString.Get().DrawDigitM(m_n, m_x, m_y, m_alpha, m_scale);
+				break;
+			case 2:
+				CDrawString.Get().DrawDigitS(m_n, m_x, m_y, m_alpha, m_scale);
+				break;
+			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				base.Dispose(true);
+				return;
+			}
+			base.Dispose(false);
+		}
+	}
+}

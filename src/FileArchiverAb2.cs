@@ -1,0 +1,103 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+using Yanesdk.System;
+
+namespace ab2
+{
+	internal partial class FileArchiverAb2 : FileArchiverBase, IDisposable
+	{
+		private IFileReader m_pReader;
+		private ArchiveFileList arcFileList;
+		private bool readCache;
+		private Encoding codePage;
+		private string ExtName = "";
+
+		private void Destroy()
+		{
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool IsExist(string filename)
+		{
+			return FileSys.IsExist(filename);
+		}
+
+
+		public override DirEnumerator GetEnumerator(string filename)
+		{
+			return null;
+		}
+
+
+		/// <summary>
+		/// Walks up the parent folders of filename and, at each level, tries the archive named
+		/// after that folder (plus ExtName). The entry name is always the file's pure name. Returns
+		/// null if no archive has it.
+		/// </summary>
+		private byte[] InnerRead(string filename, [MarshalAs(UnmanagedType.U1)] bool bRead)
+		{
+			string text2 = "";
+			string filename2 = string.Empty;
+			for (string text3 = FileSys.GetDirName(filename); text3.Length != 0; text3 = FileSys.GetDirName(text3))
+			{
+				// Stops if the directory name is not shorter than the path, which prevents looping
+				// forever at the root.
+				if (text3.Length >= filename.Length)
+				{
+					break;
+				}
+				string tempText = text3.Substring(0, text3.Length - 1);
+				string text5 = FileSys.GetPureFileName(filename);
+				if (text5 == null)
+				{
+					return null;
+				}
+				if (filename2.Length == 0)
+				{
+					text2 = text5;
+				}
+				else
+				{
+					text2 = filename2;
+				}
+
+				text3 = tempText;
+				string text4 = text3 + ExtName;
+				byte[] result = Read(text4, text2, bRead);
+				if (result != null)
+				{
+					return result;
+				}
+				filename2 = text2;
+				filename = text3;
+			}
+			return null;
+		}
+
+		private byte[] innerExtract(StreamRandAccessor acc, uint offset, uint size, short enc, [MarshalAs(UnmanagedType.U1)] bool bRead)
+		{
+			// Throws on a size above int.MaxValue instead of wrapping to a negative value.
+			byte[] array = new byte[checked((int)size)];
+			int num = acc.Read(array, (int)offset, size);
+			// A short read means the entry is truncated, so null is returned instead of partial
+			// data.
+			if (num != (int)size)
+			{
+				return null;
+			}
+			Module1.fk(array, (uint)num, enc);
+			return array;
+		}
+
+		protected virtual void Dispose(bool a)
+		{
+		}
+
+		public sealed override void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

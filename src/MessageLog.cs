@@ -1,0 +1,355 @@
+using System;
+using Yanesdk.Draw;
+using Yanesdk.Input;
+using Yanesdk.System;
+using Yanesdk;
+
+namespace ab2
+{
+	public partial class MessageLog: IDisposable
+	{
+	    /// <summary>
+	    /// LOG_MAX lines are shown at once, out of a ring of LOG_BUFF entries.
+	    /// </summary>
+	    public  const int  LOG_MAX = 16;
+	    public  const int  LOG_BUFF   = 2000;
+	    public  const int  MES_X = 40;
+	    public  const int  NAME_X = 30;
+	
+		//  $B%a%C%;!<%8%m%0(V20081126$B(B
+		/* 800 * 600
+		 * +---------------------------------------------+
+		 * |   $BL>A0(B        |     $B%a%C%;!<%8$N%F%-%9%H(B        *|
+		 * |   $BL>A0(B        |     $BJ#?tJRHO0O$NI=<((B         *|
+		 * |   $BL>A0(B        |     $B:ZH/(B      |  $B%9%/%m!<%k%P(B *|
+		 * |                 |                 |  $BL5$7(B        *|
+		 * |     800 x 100   |    700x100      | 100px       *|
+		 * +---------------------------------------------+
+		 *i             800pix*200pix
+		 */
+
+		private Surface m_face;
+		private GlTexture m_back_tex;
+		private GlTexture m_mes_tex;
+		
+	    private _logstr_[] a_log;
+	    private ScrollBar m_scrbar;
+	
+	    private int m_count;
+	    private int m_top;
+	    private bool b_loop;
+	
+	    private int m_mes_y;
+	    private int m_index_offset;
+	
+	    private int m_r;
+	    private int m_g;
+	    private int m_b;
+
+		//  $B%3%s%9%H%i%/%?(B
+		public unsafe MessageLog()
+		{
+			m_back_tex = new GlTexture();
+			m_mes_tex = new GlTexture();
+
+			Surface s = new Surface();
+			m_face = s;
+			s.CreateDIB(800, 600, true);
+
+			// The loop steps 4 bytes per pixel, so ResourceSize is read as a byte count. Every
+			// pixel becomes 0x80000000, with alpha in the top byte as in ClickableMapBase.
+			uint* dots = (uint *)s.Pixels;
+			
+			int t = 0;
+			if(0 < s.ResourceSize)
+			{
+				do
+				{
+					*dots = 0x80000000;
+					dots ++;
+					t += 4;
+				}
+				while(t < s.ResourceSize);
+			}
+
+			//  Face -> Texture
+			CAb2System.ScreenOpen();
+			m_back_tex.SetSurface(m_face);
+			CAb2System.ScreenClose();
+			
+			//  $B%m%0DI25MQ(B
+			a_log = new _logstr_[LOG_BUFF];
+			int n = 0;
+		
+			// Every slot gets an object up front, so SetMessage can read the fields of any entry.
+			do
+			{
+				a_log[n] = new _logstr_();
+				n = (n + 1);
+			}
+			while(n < LOG_BUFF);
+			
+			m_count = 0;
+			m_top = 0;
+			m_index_offset = 0;
+			
+			m_mes_y = CDrawString.Get().GetFontSize();
+
+			CAb2System.ScreenOpen();
+			m_r = 255;
+			m_g = 255;
+			m_b = 255;
+			
+			//  $B%9%/%m!<%k%P!<@8@.(B
+			ScrollBar sc = new ScrollBar();
+			m_scrbar = sc;
+			sc.SetWheelValue(1);
+			CAb2System.ScreenClose();
+		}
+
+		//  $B%G%9%H%i%/%?(B
+		private void Destroy()
+		{	    	    
+			m_face.Release();
+			m_back_tex.Release();
+			m_mes_tex.Release();
+		
+			System.IDisposable idf = (System.IDisposable)m_face;
+			if (idf != null)
+			{
+				idf.Dispose();
+			}
+		
+			System.IDisposable idb = (System.IDisposable)m_back_tex;
+			if (idb != null)
+			{
+				idb.Dispose();
+			}
+		
+			System.IDisposable idm = (System.IDisposable)m_mes_tex;
+			if (idm != null)
+			{
+				idm.Dispose();
+			}
+		
+			int n;
+			for(n = 0; n < LOG_BUFF; n++)
+			{
+			    if (a_log[n] != null)
+			    {
+			        System.IDisposable id = (object)a_log[n] as System.IDisposable;
+			        if (id != null)
+			        {
+			            id.Dispose();
+			        }
+			    }
+			}
+		
+			a_log = null;
+		
+			System.IDisposable ids = (System.IDisposable)m_scrbar;
+			if (ids == null)
+			{
+				return;
+			}
+			ids.Dispose();
+		}
+
+		//  $BF~NO(J
+		public void SetMessage(string mes, string name)
+		{
+			// A null mes or name empties a reused slot to "" via Remove(0), so old text is not
+			// left behind. A never-used slot stays null.
+			if (a_log[m_count].mes == null)
+			{
+				a_log[m_count].mes = mes;
+			}
+			else if (mes == null)
+			{
+				if (a_log[m_count].mes.Length > 0)
+				{
+					a_log[m_count].mes = a_log[m_count].mes.Remove(0);
+				}
+			}
+			else
+			{
+				a_log[m_count].mes = string.Copy(mes);
+			}
+		
+			if (a_log[m_count].name == null)
+			{
+				a_log[m_count].name = name;
+			}
+			else if (name == null)
+			{
+				if (a_log[m_count].name.Length > 0)
+				{
+					a_log[m_count].name = a_log[m_count].name.Remove(0);
+				}
+			}
+			else
+			{
+				a_log[m_count].name = string.Copy(name);
+			}
+		
+		    // m_count is the next slot to write. After LOG_BUFF messages it wraps to 0 and b_loop
+		    // stays set.
+		    int cnt = m_count + 1;
+		    m_count = cnt;
+	
+		    if (cnt >= LOG_BUFF)
+		    {
+		        m_count = 0;
+		        b_loop = true;
+		    }
+		}
+		
+		//  $B<B9T(B
+		public bool Exec()
+		{
+			int ss = m_scrbar.Exec();
+			if (ss != 0)
+			{
+				// m_index_offset is 0 at the newest line and negative when scrolled back. It is
+				// clamped to [-(LOG_BUFF - LOG_MAX), 0], i.e. [-1984, 0]. The text texture is
+				// rebuilt whenever the scrollbar reports movement.
+				ss += m_index_offset;
+				m_index_offset = ss;
+				if (ss - LOG_MAX < -LOG_BUFF)
+				{
+					m_index_offset = -(LOG_BUFF - LOG_MAX);
+				}
+				if (m_index_offset > 0)
+				{
+					m_index_offset = 0;
+				}
+				CreateLogTexture();
+			}
+				
+		    // A right click, or wheel down while at the newest line, resets the offset and returns
+		    // false.
+		    if (CMouseInput.Get().Press(MB.R))
+		    {
+		        m_index_offset = 0;
+		        return false;
+		    }
+
+		    if ((m_index_offset == 0) && (CMouseInput.Get().Wheel() < 0))
+		    {
+		        m_index_offset = 0;
+		        return false;
+		    }
+
+		    int n;
+		    int top;
+		    int count;
+		    int np;
+
+		    if (b_loop)
+		    {
+		        n = LOG_BUFF;
+		        top = m_top;
+		        count = m_count;
+		        int nn;
+		        if (top > count)
+		        {
+		            nn = top - count;
+		        }
+		        else
+		        {
+		            // Distance from m_count back to m_top around the ring. top 0 and count 5 give
+		            // 1995.
+		            nn = (top - count) + LOG_BUFF;
+		        }
+		        np = LOG_MAX;
+		        m_scrbar.SetBarParam(n, nn, np);
+		    }
+		    else
+		    {
+		        count = m_count;
+		        n = count;
+		        top = m_top;
+		        // Before the ring fills, the bar covers only m_count entries and shows at most
+		        // LOG_MAX.
+		        if (count < LOG_MAX)
+		        {
+		            np = count;
+		        }
+		        else
+		        {
+		            np = LOG_MAX;
+		        }
+		        
+		        m_scrbar.SetBarParam(n, top, np);
+		    }
+
+		    return true;
+		}
+
+		//  $BGX7J(J
+		public void Draw()
+		{
+		    DrawTask.Draw(m_back_tex, 0, 0, Prio.WINDOW_01);
+		    DrawTask.Draw(m_mes_tex, 0, 0, Prio.MESSAGE_01);
+		    m_scrbar.Draw();
+		}
+		
+		//  $B:ZH/?'(J
+		public void SetColor(int r, int g, int b)
+		{
+		    m_r = r;
+		    m_g = g;
+		    m_b = b;
+		}
+		
+		//  $BJ8;zNs$N%9%Z!<%9$H>eDY$j2<$,(J
+		//  $B$"$kJ8;z$N7W;;(J
+		private unsafe void GetSpaceAndCount(string str, int* s, int* c)
+		{
+		    *s = 0;
+		    *c = 0;
+		
+		    int sb;
+		    sb = CDrawString.Get().GetFontSize();
+		
+		    int strsize = str.Length;
+		
+		    int n;
+		    // Adds half the font size per " " and the full size per U+3000, stopping at the first
+		    // other character. With font size 16, two spaces then U+3000 give 32. *c is always
+		    // left 0.
+		    for(n = 0; n < strsize; n ++)
+		    {
+				string space1 = " ";
+				string space2 = "\u3000";
+		        if (string.Compare(str, n, space1, 0, 1) == 0)
+		        {
+		            *s = *s + (sb >> 1);
+		        }
+		        else if (string.Compare(str, n, space2, 0, 1) == 0)
+		        {
+		                *s = *s + sb;
+		        }
+		        else
+		        {
+		            break;
+		        }
+		    }
+		}
+				
+	    //  $B%G%9%H%i%/%?(B
+	    protected virtual void Dispose(bool a)
+		{
+	        if (a)
+			{
+	            Destroy();
+	        }
+	    }
+	    
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
