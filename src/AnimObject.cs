@@ -71,6 +71,24 @@ namespace ab2
             l_file.Add(data);
             return (l_file.Count - 1);
         }
+        /// <summary>
+        /// Adds a part playing motion no, counted across all loaded files, and returns its id;
+        /// -1 when no loaded file has that motion.
+        /// </summary>
+        public unsafe int AddPart(int no)
+        {
+            if (no < 0 || no >= m_motion_num)
+            {
+                return -1;
+            }
+            int file_no;
+            int motion_no = no;
+            SearchMotionFileNo(&file_no, &motion_no);
+            AnimPart part = new AnimPart(l_file[file_no], m_parts_id, 0, 0, null, 0, b_pause);
+            part.SetAnim(motion_no);
+            l_parts.Add(part);
+            return m_parts_id++;
+        }
         public void Delete(int id)
         {
             // Breaking right after Remove is required; continuing the foreach after changing the

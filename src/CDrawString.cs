@@ -362,6 +362,37 @@ namespace ab2
         mFace.Dispose();
       }
     }
+    /// <summary>
+    /// 描画済みの文字の形を色cで塗り，lvピクセルにわたってぼかす
+    /// </summary>
+    public static unsafe void SurfaceDrawCloudy(Yanesdk.Draw.Surface face,string s,uint c,int lv)
+    {
+      // Each pixel takes the mean alpha of the lv-wide box around it, in the colour of c.
+      int w=face.Width;
+      int h=face.Height;
+      int r=lv>>1;
+      uint* p=(uint*)face.Pixels;
+      uint[] a=new uint[w*h];
+      for(int i=0;i<w*h;i++)
+      {
+        a[i]=p[i]>>24;
+      }
+      for(int y=0;y<h;y++)
+      {
+        for(int x=0;x<w;x++)
+        {
+          uint sum=0;
+          for(int ty=Math.Max(y-r,0);ty<=Math.Min(y+r,h-1);ty++)
+          {
+            for(int tx=Math.Max(x-r,0);tx<=Math.Min(x+r,w-1);tx++)
+            {
+              sum+=a[ty*w+tx];
+            }
+          }
+          p[y*w+x]=(c & 0xFFFFFF) | (sum/(uint)((2*r+1)*(2*r+1)))<<24;
+        }
+      }
+    }
     public void DrawDigitL(int dig,int x, int y, int a, float s)
     {
     	DrawDigit(dig,x,y,a,s,m_digit_l);

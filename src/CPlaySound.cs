@@ -83,6 +83,23 @@ namespace ab2
 		{
 		}
 
+		/// <summary>
+		/// Loads the BGM, SE and voice lists; every track index starts at -1, meaning none.
+		/// </summary>
+		public void Init()
+		{
+			m_bgm = new SoundLoader();
+			m_bgm.LoadDefFile("dat/sound/bgm.txt");
+			m_se = new SoundLoader();
+			m_se.LoadDefFile("dat/sound/se.txt");
+			m_voice = new SoundLoader();
+			m_voice.LoadDefFile("dat/sound/voice.txt");
+			m_bgm_no = -1;
+			m_bgm_reserve = -1;
+			m_bgm_fade_count = -1;
+			m_bgm_fade_start = -1;
+		}
+
 		private void ReleaseSound()
 		{
 			StopBgm();

@@ -27,6 +27,23 @@ namespace ab2{
     private void fw()
     {
     }
+    /// <summary>
+    /// 800x600のウィンドウとして構築する
+    /// </summary>
+    public CWindowControl()
+    {
+      // The window is as large as the game screen, so the rates come out as 1 and mouse
+      // positions are game pixels.
+      this.m_w=800;
+      this.m_h=600;
+      this.m_col=32;
+      this.m_full_w=800;
+      this.m_full_h=600;
+      // WS_OVERLAPPEDWINDOW and WS_EX_WINDOWEDGE, the frame put back when the menu returns.
+      this.m_wndStyle=13565952;
+      this.m_wndStyleEx=256;
+      this.m_disp=new Yanesdk.Draw.Win32DisplaySetting();
+    }
 
         private static CWindowControl m_window = new CWindowControl();
         public static CWindowControl Get()

@@ -27,6 +27,20 @@ namespace ab2
 
 		private float m_sz;
 
+		public Draw3D(ModelData m, int x, int y, int z, float ax, float ay, float az, float sx, float sy, float sz)
+		{
+			m_model = m;
+			m_x = x;
+			m_y = y;
+			m_z = z;
+			m_ax = ax;
+			m_ay = ay;
+			m_az = az;
+			m_sx = sx;
+			m_sy = sy;
+			m_sz = sz;
+		}
+
 		/// <summary>
 		/// Draws the model with depth test and alpha test on, in an orthographic 800 by 600 view
 		/// with the y axis pointing down.

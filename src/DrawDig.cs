@@ -16,6 +16,28 @@ namespace ab2
 
 		protected Size p_size;
 
+		public DrawDig(int n, int x, int y, int size, float scale, int a)
+		{
+			m_n = n;
+			m_x = x;
+			m_y = y;
+			m_size = size;
+			m_scale = scale;
+			m_alpha = a;
+		}
+
+		/// <summary>
+		/// A width and height of 0 leave p_size null, so Draw takes the size form.
+		/// </summary>
+		public DrawDig(int n, int x, int y, int size, int w, int h, int a)
+			: this(n, x, y, size, 1f, a)
+		{
+			if (w != 0 || h != 0)
+			{
+				p_size = new Size(w, h);
+			}
+		}
+
 		/// <summary>
 		/// A given size overrides m_size; m_size 0, 1, 2 selects the large, medium or small digit
 		/// set, other values draw nothing.

@@ -388,6 +388,21 @@ namespace ab2
 			m_offset_y = y;
 		}
 
+		private static unsafe void CreateWhiteTexture()
+		{
+			Surface s = new Surface();
+			s.CreateDIB(800, 600, true);
+			uint* p = (uint*)(void*)s.Pixels;
+			for (int i = 0; i < 800 * 600; i++)
+			{
+				p[i] = 0xFFFFFFFF;
+			}
+			m_white = new GlTexture();
+			m_white.SetSurface(s);
+			s.Release();
+			s.Dispose();
+		}
+
 		protected virtual void Dispose(bool a)
 		{
 			if (a)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using Yanesdk.System;
@@ -10,7 +11,7 @@ namespace ab2
 		private IFileReader m_pReader;
 		private ArchiveFileList arcFileList;
 		private bool readCache;
-		private Encoding codePage;
+		private Encoding codePage = Encoding.UTF8;
 		private string ExtName = "";
 
 		private void Destroy()
@@ -71,6 +72,55 @@ namespace ab2
 				}
 				filename2 = text2;
 				filename = text3;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// FileSys's entry point: the file out of the archive standing where one of its folders
+		/// would, or null.
+		/// </summary>
+		public override byte[] Read(string filename)
+		{
+			return InnerRead(filename, true);
+		}
+
+		/// <summary>
+		/// Reads entry out of the archive file, or null when there is no such file or entry. The
+		/// archive: an int entry count, then for each entry the byte length of its name (ushort),
+		/// the name (codePage), its offset from the archive's start (uint), its size (uint) and
+		/// its enc (short), all little-endian; the entries' bytes lie at their offsets.
+		/// </summary>
+		private byte[] Read(string archive, string entry, [MarshalAs(UnmanagedType.U1)] bool bRead)
+		{
+			if (!FileSys.IsExist(archive))
+			{
+				return null;
+			}
+			using (FileStream f = new FileStream(archive, FileMode.Open, FileAccess.Read))
+			using (StreamRandAccessor acc = new StreamRandAccessor(f))
+			{
+				byte[] head = new byte[4];
+				acc.Read(head, 0, 4);
+				int count = BitConverter.ToInt32(head, 0);
+				int pos = 4;
+				for (int i = 0; i < count; i++)
+				{
+					acc.Read(head, pos, 2);
+					int len = BitConverter.ToUInt16(head, 0);
+					byte[] rec = new byte[len + 10];
+					// A table cut short means this is no archive.
+					if (acc.Read(rec, pos + 2, (uint)rec.Length) != rec.Length)
+					{
+						return null;
+					}
+					pos += 2 + rec.Length;
+					if (codePage.GetString(rec, 0, len) == entry)
+					{
+						InnerAb2FileInfo info = new InnerAb2FileInfo(BitConverter.ToUInt32(rec, len), BitConverter.ToUInt32(rec, len + 4), BitConverter.ToInt16(rec, len + 8));
+						return innerExtract(acc, info.m_offset, info.m_size, info.m_enc_len, bRead);
+					}
+				}
 			}
 			return null;
 		}

@@ -74,6 +74,18 @@ namespace ab2
 			}
         }
 
+		//  The id while the mouse is over the item, else -1
+		public virtual int Exec()
+		{
+			int x = CMouseInput.Get().PosX();
+			int y = CMouseInput.Get().PosY();
+			if (m_x <= x && x < m_x + m_w && m_y <= y && y < m_y + m_h)
+			{
+				return m_Id;
+			}
+			return -1;
+		}
+
 		public void SetPos(int x, int y)
 		{
 			m_x = x;

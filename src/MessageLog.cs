@@ -301,6 +301,85 @@ namespace ab2
 		    m_g = g;
 		    m_b = b;
 		}
+
+		//  Log texture: the LOG_MAX entries ending m_index_offset entries before the newest, a row
+		//  each, under a row with the speaker's name where the speaker changes.
+		private unsafe void CreateLogTexture()
+		{
+		    // Before the ring has wrapped, the entries before slot 0 do not exist and are left out.
+		    // m_top becomes the slot of the first entry shown, which the scroll bar shows.
+		    int first = m_count - LOG_MAX + m_index_offset;
+		    m_top = b_loop ? (first + LOG_BUFF) % LOG_BUFF : Math.Max(first, 0);
+
+		    System.Collections.Generic.List<int> a_x = new System.Collections.Generic.List<int>();
+		    System.Collections.Generic.List<string> a_str = new System.Collections.Generic.List<string>();
+		    string name = null;
+		    int n;
+		    for (n = first; n < first + LOG_MAX; n++)
+		    {
+		        if (n < 0 && !b_loop)
+		        {
+		            continue;
+		        }
+		        _logstr_ l = a_log[(n + LOG_BUFF) % LOG_BUFF];
+		        if (!string.IsNullOrEmpty(l.name) && l.name != name)
+		        {
+		            a_x.Add(NAME_X);
+		            a_str.Add(l.name);
+		        }
+		        name = l.name;
+		        int sp, c;
+		        string mes = l.mes ?? string.Empty;
+		        GetSpaceAndCount(mes, &sp, &c);
+		        a_x.Add(MES_X + sp);
+		        a_str.Add(mes.TrimStart(' ', '\u3000'));
+		    }
+
+		    uint* dots = (uint*)m_face.Pixels;
+		    for (n = m_face.Width * m_face.Height; n > 0; n--)
+		    {
+		        *dots++ = 0;
+		    }
+
+		    // Rows start one row below the top; when there are more than fit, the oldest go.
+		    int skip = Math.Max(a_str.Count - (m_face.Height / m_mes_y - 2), 0);
+		    int r, g, b;
+		    CDrawString.Get().GetFontColor(&r, &g, &b);
+		    CDrawString.Get().SetFontColor(m_r, m_g, m_b);
+		    Surface s = new Surface();
+		    for (n = skip; n < a_str.Count; n++)
+		    {
+		        if (CDrawString.Get().SurfaceDraw(s, a_str[n]))
+		        {
+		            Put(s, a_x[n], (n - skip + 1) * m_mes_y);
+		        }
+		    }
+		    s.Dispose();
+		    CDrawString.Get().SetFontColor(r, g, b);
+
+		    m_mes_tex.Release();
+		    m_mes_tex.SetSurface(m_face);
+		}
+
+		//  Copies the text surface into m_face at x, y where it is the more opaque.
+		private unsafe void Put(Surface s, int x, int y)
+		{
+		    uint* src = (uint*)s.Pixels;
+		    uint* dst = (uint*)m_face.Pixels;
+		    int w = m_face.Width;
+		    int i, j;
+		    for (j = 0; j < s.Height && y + j < m_face.Height; j++)
+		    {
+		        for (i = 0; i < s.Width && x + i < w; i++)
+		        {
+		            uint c = src[j * s.Width + i];
+		            if ((c >> 24) > (dst[(y + j) * w + x + i] >> 24))
+		            {
+		                dst[(y + j) * w + x + i] = c;
+		            }
+		        }
+		    }
+		}
 		
 		//  $BJ8;zNs$N%9%Z!<%9$H>eDY$j2<$,(J
 		//  $B$"$kJ8;z$N7W;;(J
@@ -351,5 +430,12 @@ namespace ab2
 			Dispose(true);
 			GC.SuppressFinalize(this);
 		}
+	}
+
+	//  One log entry: the message line and its speaker.
+	public class _logstr_
+	{
+		public string mes;
+		public string name;
 	}
 }

@@ -28,6 +28,30 @@ namespace ab2
         private static int outl, outr, outt, outb;
 
         /// <summary>
+        /// A particle of generator id, drawn with the generator's image and quad buffers (shared,
+        /// not freed here); unscaled, nothing moving, the whole image one frame wide.
+        /// </summary>
+        public unsafe Particle(int id, GlTexture t, float* vtx, uint* idx, float* tex)
+        {
+            pos = new Axis3();
+            pos_s = new Axis3();
+            pos_a = new Axis3();
+            angle = new Axis3();
+            angle_s = new Axis3();
+            scale = new Axis3(1f, 1f, 1f);
+            scale_s = new Axis3();
+            scale_a = new Axis3();
+            p_tex = t;
+            m_g_id = id;
+            m_time = CAb2System.GetTimer().Time;
+            a_vtx = vtx;
+            a_idx = idx;
+            a_tex = tex;
+            m_w = t.Width;
+            b_draw = true;
+        }
+
+        /// <summary>
         /// 設定関数
         /// </summary>
         #region SetPos
@@ -75,6 +99,23 @@ namespace ab2
         public void SetTimeLimit(int t) { m_l_time = t; }
         public void SetDrawFlag(bool b) { b_draw = b; }
         public void SetAnimLoop(bool b) { b_a_loop = b; }
+        /// <summary>
+        /// n frames side by side across the image. The particle turns them on its own copy of the
+        /// texture coordinates, which FreeAnimTex frees.
+        /// </summary>
+        public unsafe void SetAnimCount(int n)
+        {
+            m_a_count = n;
+            if (n > 0)
+            {
+                a_anm_tex = (float*)Marshal.AllocHGlobal(sizeof(float) * 8);
+                for (int i = 0; i < 8; i++) a_anm_tex[i] = a_tex[i];
+                a_tex = a_anm_tex;
+                m_w = p_tex.Width / n;
+                m_a_time = CAb2System.GetTimer().Time;
+                SetAnimTexPos();
+            }
+        }
         public static void SetOutLimit(bool b)
         {
             // Perspective bounds are centred on the origin. outr = 300 + 200 = 500, so x is kept
@@ -234,7 +275,7 @@ namespace ab2
                     /// 加算描画・乗算描画
                     switch (m_blend)
                     {
-                        case Blend.STD: CAb2System.GetScr().BlendSrcAlpha(); break;
+                        case Blend.NORMAL: CAb2System.GetScr().BlendSrcAlpha(); break;
                         // Dodge multiplies the source by the destination colour and adds the
                         // destination, so it can only brighten what is already drawn.
                         case Blend.DODGE:
@@ -478,6 +519,47 @@ namespace ab2
 
         #endregion
 
+        /// <summary>
+        /// Generator id at x,y,z (screen pixels; Particle.SetPos turns them) drawing the image
+        /// file on one quad of the image's size. Scale 1, nothing moving, nothing emitted until
+        /// its values are set.
+        /// </summary>
+        public unsafe ParticleGenerate(string file, int id, int x, int y, int z)
+        {
+            pos = new Axis3(x, y, z);
+            pos_rng = new Axis3();
+            speed = new Axis3();
+            spd_rng = new Axis3();
+            accele = new Axis3();
+            angle = new Axis3();
+            agl_rng = new Axis3();
+            agl_spd = new Axis3();
+            agl_spd_rng = new Axis3();
+            scale = new Axis3(1f, 1f, 1f);
+            scl_rng = new Axis3();
+            scl_spd = new Axis3();
+            scl_spd_rng = new Axis3();
+            scl_accele = new Axis3();
+            p_tex = new Yanesdk.Draw.GlTexture();
+            p_tex.Load(file);
+            m_id = id;
+            m_t_start = CAb2System.GetTimer().Time;
+            m_t_ago = m_t_start;
+            // Corners bottom-left, bottom-right, top-right, top-left about the centre (y up), with
+            // texture coordinates in pixels as Particle.SetAnimTexPos writes them.
+            float w = p_tex.Width * 0.5f, h = p_tex.Height * 0.5f;
+            float[] vtx = { -w, -h, 0, w, -h, 0, w, h, 0, -w, h, 0 };
+            float[] tex = { 0, p_tex.Height, p_tex.Width, p_tex.Height, p_tex.Width, 0, 0, 0 };
+            a_vtx = (float*)Marshal.AllocHGlobal(sizeof(float) * 12);
+            a_idx = (uint*)Marshal.AllocHGlobal(sizeof(uint) * 4);
+            a_col = (float*)Marshal.AllocHGlobal(sizeof(float) * 16);
+            a_tex = (float*)Marshal.AllocHGlobal(sizeof(float) * 8);
+            for (int i = 0; i < 12; i++) a_vtx[i] = vtx[i];
+            for (int i = 0; i < 8; i++) a_tex[i] = tex[i];
+            for (int i = 0; i < 16; i++) a_col[i] = 1f;
+            for (uint i = 0; i < 4; i++) a_idx[i] = i;
+        }
+
         #region リソースを解放
         private unsafe void ReleaseResources()
         {
@@ -630,7 +712,6 @@ namespace ab2
 
                     p.SetBlend(m_blend);
                     p.SetHorizonRev(b_horiz_rev);
-                    // SetAnimCount is used here but not defined on Particle in this file.
                     p.SetAnimCount(m_a_count);
                     p.SetAnimIntvl(m_a_intvl);
                     p.SetAnimLoop(b_a_loop);
@@ -715,6 +796,16 @@ namespace ab2
         /// アニメーション間隔設定
         /// </summary>
         public void SetAnimIntvl(int i) { m_a_intvl = i; }
+        /// <summary>
+        /// n frames side by side across the image: the quad is narrowed to one frame.
+        /// </summary>
+        public unsafe void SetAnimCount(int n)
+        {
+            m_a_count = n;
+            float w = p_tex.Width / n * 0.5f;
+            a_vtx[0] = a_vtx[9] = -w;
+            a_vtx[3] = a_vtx[6] = w;
+        }
         /// <summary>
         /// 水平反転設定
         /// </summary>

@@ -62,20 +62,13 @@ namespace ab2 {
 			*ay = (int)(y * -1.1f);
 			break;
 		case Prio.BG_02:
-		case Prio.BG_03:
-		case Prio.BG_04:
-		case Prio.BG_05:
-		case Prio.BG_06:
-		case Prio.BG_07:
-		case Prio.BG_08:
-		case Prio.BG_09:
 			//no move
 			break;
-		case Prio.CHR_10:
+		case Prio.CHAR_00:
 			*ax = (int)(x * -1.2f);
 			*ay = (int)(y * -1.2f);
 			break;
-		case Prio.CHR_09:
+		case Prio.CHAR_01:
 			*ax = (int)(x * -1.5);
 			*ay = (int)(y * -1.5);
 			break;

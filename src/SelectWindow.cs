@@ -251,6 +251,42 @@ namespace ab2 {
 		CloseStart( W_TIME );
 	}
 
+	/// <summary>
+	/// Runs the opening or closing over m_time: the width opens in the first H_RATE of it, the
+	/// height in the next V_RATE, the choices fade in over S_RATE (closing runs it backwards).
+	/// Once open, the cursor follows the mouse or the pad. True while moving or closed.
+	/// </summary>
+	public bool Exec() {
+		float t = 1;
+		if( m_time>0 ) {
+			t = (float)(CAb2System.GetTimer().Time-m_time_s)/m_time;
+			if( t>1 )
+				t = 1;
+		}
+		m_rate = b_open ? t : 1-t;
+		m_t_rate = Rate01( m_rate/H_RATE );
+		m_aw = (int)(m_w*m_t_rate);
+		m_ah = (int)(m_h*Rate01( (m_rate-H_RATE)/V_RATE ));
+		m_s_alpha = (int)(255*Rate01( (m_rate-H_RATE-V_RATE)/S_RATE ));
+		if( t<1 || !b_open )
+			return true;
+
+		int c = Collision( CMouseInput.Get().PosX(), CMouseInput.Get().PosY() );
+		int n = l_str_tex.Count;
+		if( c>=0 ) {
+			m_cursor = c;
+		} else if( CAb2System.GetJoyPad(0).Press(PB.U) ) {
+			m_cursor = m_cursor<=0 ? n-1 : m_cursor-1;
+		} else if( CAb2System.GetJoyPad(0).Press(PB.D) ) {
+			m_cursor = m_cursor+1>=n ? 0 : m_cursor+1;
+		}
+		return false;
+	}
+
+	static float Rate01( float r ) {
+		return r>=1 ? 1 : r>0 ? r : 0;
+	}
+
 	public void Draw() {
 		// Nothing is drawn until m_rate becomes positive.
 		if( m_rate>0 ) {

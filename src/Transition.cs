@@ -26,6 +26,52 @@ namespace ab2
 		}
 
 		/// <summary>
+		/// A picture that appears through a rule image: the picture file is drawn through the rule.
+		/// </summary>
+		public void InitP(string rule, string file)
+		{
+			this.m_pic.Load(file);
+			this.InitRule(rule);
+		}
+
+		/// <summary>
+		/// The captured screen, copied, is erased through a rule image.
+		/// </summary>
+		public unsafe void InitS(string rule, Surface capture)
+		{
+			this.m_pic.CreateDIB(capture.Width, capture.Height, true);
+			Buffer.MemoryCopy((void*)capture.Pixels, (void*)this.m_pic.Pixels, capture.ResourceSize, capture.ResourceSize);
+			this.InitRule(rule);
+		}
+
+		/// <summary>
+		/// Keeps the picture's untouched alpha in m_base, reads the rule image's grey levels (its
+		/// blue byte), stretched over the picture, one level a pixel into a_rule (a missing rule
+		/// gives level 0 everywhere), and allocates the palette.
+		/// </summary>
+		private unsafe void InitRule(string rule)
+		{
+			int width = this.m_pic.Width;
+			int height = this.m_pic.Height;
+			this.m_base.CreateDIB(width, height, true);
+			Buffer.MemoryCopy((void*)this.m_pic.Pixels, (void*)this.m_base.Pixels, this.m_pic.ResourceSize, this.m_pic.ResourceSize);
+			this.m_rule.Load(rule);
+			int rw = this.m_rule.Width;
+			int rh = this.m_rule.Height;
+			uint* src = (uint*)(void*)this.m_rule.Pixels;
+			this.a_rule = (int*)Marshal.AllocHGlobal(sizeof(int) * width * height);
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					this.a_rule[y * width + x] = (rw == 0) ? 0 : (int)(src[y * rh / height * rw + x * rw / width] & 255u);
+				}
+			}
+			this.a_pallet = (uint*)Marshal.AllocHGlobal(sizeof(uint) * ALPHA_LV);
+			this.b_inited = true;
+		}
+
+		/// <summary>
 		/// Frees the unmanaged rule and palette buffers and marks the transition as not
 		/// initialised. The rule surface is left as it is.
 		/// </summary>

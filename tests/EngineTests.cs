@@ -1,0 +1,280 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using Yanesdk.Draw;
+using Yanesdk.Input;
+
+namespace ab2.Tests
+{
+	/// <summary>
+	/// The engine's input, sound, draw-queue and menu rules, driven as the frame loop drives them.
+	/// </summary>
+	public unsafe class EngineTests
+	{
+		const uint WM_MOUSEMOVE = 0x200, WM_LBUTTONDOWN = 0x201, WM_LBUTTONUP = 0x202;
+		const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101;
+
+		/// <summary>Reads the BGM state CPlaySound keeps to itself.</summary>
+		class SoundProbe : CPlaySound
+		{
+			public static int No { get { return m_bgm_no; } }
+		}
+
+		public EngineTests()
+		{
+			Harness.Init();
+		}
+
+		static void Mouse(uint msg, int x, int y, uint wParam = 0)
+		{
+			CMouseInput.Get().SetMessage(CAb2System.GetHwnd(), msg, wParam, (y << 16) | (x & 0xFFFF));
+		}
+
+		// Key messages reach the keyboard through its application message filter.
+		static void Key(int msg, Keys k)
+		{
+			Message m = Message.Create(Harness.Form.Handle, msg, (IntPtr)(int)k, IntPtr.Zero);
+			new KeyBoardInput().PreFilterMessage(ref m);
+		}
+
+		static GlTexture Solid(uint argb)
+		{
+			Surface s = new Surface();
+			s.CreateDIB(8, 8, true);
+			for (int i = 0; i < 64; i++)
+				((uint*)s.Pixels)[i] = argb;
+			GlTexture t = new GlTexture();
+			t.SetSurface(s);
+			s.Dispose();
+			return t;
+		}
+
+		/// <summary>Runs one frame of the draw task and gives the back buffer.</summary>
+		static Surface Frame()
+		{
+			CAb2System.ScreenOpen();
+			CAb2System.CallDrawTask(null);
+			Surface s = CAb2System.GetScr().GetSurface();
+			CAb2System.ScreenClose();
+			return s;
+		}
+
+		static uint Pixel(Surface s, int x, int y)
+		{
+			return ((uint*)s.Pixels)[y * 800 + x];
+		}
+
+		const uint RED = 0xFFFF0000, BLUE = 0xFF0000FF, BLACK = 0xFF000000;
+
+		[Fact]
+		public void MousePositionComesOutInGamePixels()
+		{
+			Mouse(WM_MOUSEMOVE, 123, 456);
+			Assert.Equal(123, CMouseInput.Get().PosX());
+			Assert.Equal(456, CMouseInput.Get().PosY());
+		}
+
+		[Fact]
+		public void LockedMouseReportsNoPositionOrButton()
+		{
+			CMouseInput mouse = CMouseInput.Get();
+			Mouse(WM_MOUSEMOVE, 50, 60);
+			Mouse(WM_LBUTTONDOWN, 50, 60);
+			mouse.Update();
+			mouse.LockOn();
+			Assert.Equal(0, mouse.PosX());
+			Assert.False(mouse.Press(MB.L));
+			mouse.LockOff();
+			Assert.Equal(50, mouse.PosX());
+			Assert.True(mouse.Press(MB.L));
+			Mouse(WM_LBUTTONUP, 50, 60);
+			mouse.Update();
+		}
+
+		[Fact]
+		public void LeavingTheWindowReleasesHeldButtons()
+		{
+			CMouseInput mouse = CMouseInput.Get();
+			Mouse(WM_LBUTTONDOWN, 10, 10);
+			mouse.Update();
+			Assert.True(mouse.On(MB.L));
+			Mouse(WM_MOUSEMOVE, 900, 10);
+			mouse.Update();
+			Assert.False(mouse.On(MB.L));
+			Assert.True(mouse.Release(MB.L));
+			Assert.Equal(-1, mouse.b_active);
+			mouse.Update();
+		}
+
+		[Fact]
+		public void PadZeroPressesAndReleasesThroughTheKeyboard()
+		{
+			JoyPadInput pad = CAb2System.GetJoyPad(0);
+			pad.LockOff();
+			Key(WM_KEYDOWN, Keys.Z);
+			pad.Update();
+			Assert.True(pad.Press(PB.B0));
+			Assert.True(pad.On(PB.B0));
+			Key(WM_KEYUP, Keys.Z);
+			pad.Update();
+			Assert.True(pad.Release(PB.B0));
+			Assert.False(pad.On(PB.B0));
+		}
+
+		[Fact]
+		public void PadReportsNothingWhileLockedOrInactive()
+		{
+			JoyPadInput pad = CAb2System.GetJoyPad(0);
+			Key(WM_KEYDOWN, Keys.Escape);
+			pad.LockOn();
+			pad.Update();
+			Assert.False(pad.On(PB.B1));
+			pad.LockOff();
+			Assert.True(pad.On(PB.B1));
+			CAb2System.SetActive(false);
+			try
+			{
+				Assert.False(pad.On(PB.B1));
+			}
+			finally
+			{
+				CAb2System.SetActive(true);
+				Key(WM_KEYUP, Keys.Escape);
+				pad.Update();
+			}
+		}
+
+		[Fact]
+		public void QueuedBgmStartsWhenTheFirstEnds()
+		{
+			CPlaySound ps = CPlaySound.Get();
+			CPlaySound.BgmLoopOff();
+			try
+			{
+				ps.PlayBgm(1);		// 0.2 s
+				ps.PlayBgmWait(0);
+				ps.Update();
+				Assert.Equal(1, SoundProbe.No);
+				Thread.Sleep(300);
+				ps.Update();
+				Assert.Equal(0, SoundProbe.No);
+				Assert.True(ps.IsPlayBgm());
+			}
+			finally
+			{
+				CPlaySound.BgmLoopOn();
+				ps.StopBgm();
+			}
+		}
+
+		[Fact]
+		public void FinishedBgmWithNothingQueuedStops()
+		{
+			CPlaySound ps = CPlaySound.Get();
+			CPlaySound.BgmLoopOff();
+			try
+			{
+				ps.PlayBgm(1);
+				Thread.Sleep(300);
+				ps.Update();
+				Assert.False(ps.IsPlayBgm());
+			}
+			finally
+			{
+				CPlaySound.BgmLoopOn();
+			}
+		}
+
+		[Fact]
+		public void BgmRewindsAtItsLoopEnd()
+		{
+			CPlaySound ps = CPlaySound.Get();
+			ps.PlayBgmLoop(0, 100.0, 0.3f);		// a 1 s track, looped 0.1 s .. 0.3 s
+			Thread.Sleep(350);
+			Assert.True(ps.GetBgmPos() >= 300f);
+			ps.Update();
+			Assert.InRange(ps.GetBgmPos(), 100f, 250f);
+			ps.StopBgm();
+		}
+
+		[Fact]
+		public void HigherLayersDrawOverLowerOnesWhateverTheQueueOrder()
+		{
+			DrawTask.Draw(Solid(RED), 100, 100, Prio.CHAR_01);
+			DrawTask.Draw(Solid(BLUE), 100, 100, Prio.BG_00);
+			using (Surface s = Frame())
+				Assert.Equal(RED, Pixel(s, 104, 104));
+		}
+
+		[Fact]
+		public void OutOfRangePrioritiesGoToTheEndLayers()
+		{
+			// Within one layer the later command is on top.
+			DrawTask.Draw(Solid(BLUE), 100, 100, Prio.BG_00);
+			DrawTask.Draw(Solid(RED), 100, 100, (Prio)(-3));
+			DrawTask.Draw(Solid(RED), 200, 100, (Prio)40);
+			DrawTask.Draw(Solid(BLUE), 200, 100, Prio.SYSTEM_01);
+			using (Surface s = Frame())
+			{
+				Assert.Equal(BLUE, Pixel(s, 104, 104));
+				Assert.Equal(BLUE, Pixel(s, 204, 104));
+			}
+		}
+
+		[Fact]
+		public void SkippedFrameDropsTheQueue()
+		{
+			DrawTask.Draw(Solid(RED), 100, 100, Prio.SPRITE_00);
+			CAb2System.SetFrameSkip(true);
+			try
+			{
+				Frame().Dispose();
+			}
+			finally
+			{
+				CAb2System.SetFrameSkip(false);
+			}
+			using (Surface s = Frame())
+				Assert.Equal(BLACK, Pixel(s, 104, 104));
+		}
+
+		[Fact]
+		public void CloudyTextIsDrawnInTheShadowColour()
+		{
+			GlTexture t = new GlTexture();
+			CDrawString.MakeStringTexCloudy(t, "W", 0xFF0000, 4);
+			DrawTask.Draw(t, 0, 0, Prio.SPRITE_00);
+			bool seen = false;
+			using (Surface s = Frame())
+				for (int y = 0; y < t.Height; y++)
+					for (int x = 0; x < t.Width; x++)
+					{
+						uint c = Pixel(s, x, y);
+						Assert.Equal(0u, c & 0xFFFF);
+						seen |= (c & 0xFF0000) != 0;
+					}
+			Assert.True(seen);
+		}
+
+		[Fact]
+		public void MenuListExecReturnsTheClickedItemOnly()
+		{
+			MenuList menu = new MenuList();
+			menu.Add(7, 0, 0, 100, 20);
+			menu.Add(9, 0, 20, 100, 40);
+			menu.SetPos(200, 100);
+			Mouse(WM_MOUSEMOVE, 250, 130);
+			CMouseInput.Get().Update();
+			Assert.Equal(-1, menu.Exec());
+			Mouse(WM_LBUTTONDOWN, 250, 130);
+			CMouseInput.Get().Update();
+			Assert.Equal(9, menu.Exec());
+			// Outside the draw range the item cannot be chosen.
+			menu.SetDrawMax(1);
+			Assert.Equal(-1, menu.Exec());
+			Mouse(WM_LBUTTONUP, 250, 130);
+			CMouseInput.Get().Update();
+		}
+	}
+}
