@@ -14,6 +14,7 @@ namespace ab2.Tests
 	public static unsafe class Harness
 	{
 		public static Form Form;
+		public static string Root;
 
 		public static void Init()
 		{
@@ -22,7 +23,7 @@ namespace ab2.Tests
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "ab2.sln")))
 				dir = Path.GetDirectoryName(dir);
-			Environment.CurrentDirectory = dir;
+			Environment.CurrentDirectory = Root = dir;
 			Form form = new Form { ClientSize = new System.Drawing.Size(800, 600) };
 			form.Show();
 			CAb2System.Init((void*)form.Handle);

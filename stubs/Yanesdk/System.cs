@@ -35,6 +35,7 @@ namespace Yanesdk.System
 				if (data != null)
 					return data;
 			}
+			Console.Error.WriteLine("FileSys.Read: " + file + " not found");
 			return null;
 		}
 
