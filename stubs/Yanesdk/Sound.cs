@@ -22,12 +22,6 @@ namespace Yanesdk.Sound
 		{
 			volumes[channel] = volume;
 		}
-
-		public float GetVolume(int channel)
-		{
-			float v;
-			return volumes.TryGetValue(channel, out v) ? v : 1f;
-		}
 	}
 
 	public class Sound : IDisposable
@@ -47,11 +41,6 @@ namespace Yanesdk.Sound
 		/// <summary>Times to repeat after the first play; -1 repeats for ever.</summary>
 		public int Loop { get; set; }
 		public float Volume { get; set; } = 1f;
-		public int Channel { get; private set; } = -1;
-		public string FileName { get; private set; }
-		public bool Loaded { get { return loaded; } }
-		/// <summary>Length of one play in ms (from the WAV header; 0 when it has none).</summary>
-		public double Length { get { return length; } }
 
 		private static double Now { get { return clock.Elapsed.TotalMilliseconds; } }
 
@@ -65,8 +54,6 @@ namespace Yanesdk.Sound
 		public int Load(string file, int channel)
 		{
 			Release();
-			Channel = channel;
-			FileName = file;
 			byte[] data = FileSys.Read(file);
 			if (data == null)
 				return 1;
