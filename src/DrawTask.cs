@@ -379,6 +379,10 @@ namespace ab2
 
 		public static GlTexture GetWhite()
 		{
+			if (m_white == null)
+			{
+				CreateWhiteTexture();
+			}
 			return m_white;
 		}
 
@@ -388,7 +392,19 @@ namespace ab2
 			m_offset_y = y;
 		}
 
-		private static unsafe void CreateWhiteTexture()
+		private static void CreateWhiteTexture()
+		{
+			Surface s = CreateWhiteSurface();
+			m_white = new GlTexture();
+			m_white.SetSurface(s);
+			s.Release();
+			s.Dispose();
+		}
+
+		/// <summary>
+		/// A full-screen surface, opaque white.
+		/// </summary>
+		public static unsafe Surface CreateWhiteSurface()
 		{
 			Surface s = new Surface();
 			s.CreateDIB(800, 600, true);
@@ -397,10 +413,7 @@ namespace ab2
 			{
 				p[i] = 0xFFFFFFFF;
 			}
-			m_white = new GlTexture();
-			m_white.SetSurface(s);
-			s.Release();
-			s.Dispose();
+			return s;
 		}
 
 		protected virtual void Dispose(bool a)

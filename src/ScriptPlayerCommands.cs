@@ -280,14 +280,9 @@ public abstract partial class ScriptPlayer
 	// 画面白フラッシュ開始
 	/**********/
 	// @Flash [n] : the screen flashes white n times (1 by default).
-	protected unsafe void Flash( string str )
+	protected void Flash( string str )
 	{
-		Surface s = new Surface();
-		s.CreateDIB( 800, 600, true );
-		uint* p = (uint*)(void*)s.Pixels;
-		for( int i = 0; i < 800 * 600; i++ ) {
-			p[ i ] = 0xFFFFFFFF;
-		}
+		Surface s = DrawTask.CreateWhiteSurface();
 		m_board.SetSurface( s );
 		s.Dispose();
 		// FlashDraw shows and hides the board by turns, one phase a count.

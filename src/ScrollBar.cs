@@ -15,24 +15,10 @@ namespace ab2
 		const int BAR_W = 8;
 		const int BAR_H = 560;
 
-		GlTexture m_tex;							// white, stretched to the track and the thumb
 		int m_wheel;								// lines a notch
 		int m_total;
 		int m_top;
 		int m_shown;
-
-		public unsafe ScrollBar()
-		{
-			Surface s = new Surface();
-			s.CreateDIB( BAR_W, BAR_W, true );
-			uint* p = (uint*)s.Pixels;
-			for( int i = 0; i < BAR_W * BAR_W; i++ ) {
-				p[ i ] = 0xFFFFFFFF;
-			}
-			m_tex = new GlTexture();
-			m_tex.SetSurface( s );
-			s.Dispose();
-		}
 
 		public void SetWheelValue( int n )
 		{
@@ -66,13 +52,14 @@ namespace ab2
 				h = Math.Max( BAR_H * m_shown / m_total, BAR_W );
 				y = Math.Min( BAR_H * m_top / m_total, BAR_H - h );
 			}
-			DrawTask.Draw( m_tex, BAR_X, BAR_Y, null, new Size( BAR_W, BAR_H ), Prio.MESSAGE_01, 64 );
-			DrawTask.Draw( m_tex, BAR_X, BAR_Y + y, null, new Size( BAR_W, h ), Prio.MESSAGE_01, 192 );
+			// DrawTask's white texture, stretched to the track and the thumb
+			DrawTask.Draw( DrawTask.GetWhite(), BAR_X, BAR_Y, null, new Size( BAR_W, BAR_H ), Prio.MESSAGE_01, 64 );
+			DrawTask.Draw( DrawTask.GetWhite(), BAR_X, BAR_Y + y, null, new Size( BAR_W, h ), Prio.MESSAGE_01, 192 );
 		}
 
+		// The texture is DrawTask's, released with it.
 		public void Dispose()
 		{
-			m_tex.Dispose();
 		}
 	}
 }
