@@ -208,9 +208,8 @@ namespace ab2
         // drawn on top of it.
         this.m_font.SetColor(0,0,0);
         this.m_font.DrawBlendedUnicode(this.m_face,str);
-        // After the shadow the colour is set back to white, not to the colour chosen with
-        // SetFontColor.
-        this.m_font.SetColor(0xff,0xff,0xff);
+        // After the shadow the colour is set back to the one chosen with SetFontColor.
+        this.m_font.SetColor(this.m_r,this.m_g,this.m_b);
         this.m_tex.SetSurface(this.m_face);
         this.m_screen.Blt(this.m_tex, this.m_x+2, this.m_y+2);
       }

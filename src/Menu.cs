@@ -74,12 +74,12 @@ namespace ab2
 			}
         }
 
-		//  The id while the mouse is over the item, else -1
+		//  The id while the mouse is over the item, else -1; an item set no use is never chosen
 		public virtual int Exec()
 		{
 			int x = CMouseInput.Get().PosX();
 			int y = CMouseInput.Get().PosY();
-			if (m_x <= x && x < m_x + m_w && m_y <= y && y < m_y + m_h)
+			if (!no_use && m_x <= x && x < m_x + m_w && m_y <= y && y < m_y + m_h)
 			{
 				return m_Id;
 			}
@@ -554,7 +554,7 @@ namespace ab2
 						}
 
 						//  $BF0$/(B
-						item.SetPos((int)((double)ty), m_y + off + tsy);
+						item.SetPos((int)((double)ty), s_y + off + tsy);
 						tsy = item.GetH() + tsy;
 						tsx = (float)((double)tsx - dx);
 					}

@@ -211,13 +211,15 @@ namespace ab2
 			if (ss != 0)
 			{
 				// m_index_offset is 0 at the newest line and negative when scrolled back. It is
-				// clamped to [-(LOG_BUFF - LOG_MAX), 0], i.e. [-1984, 0]. The text texture is
+				// clamped to [-(entries - LOG_MAX), 0]: [-1984, 0] once the ring is full, and before
+				// that no further back than the oldest entry on the first row. The text texture is
 				// rebuilt whenever the scrollbar reports movement.
 				ss += m_index_offset;
 				m_index_offset = ss;
-				if (ss - LOG_MAX < -LOG_BUFF)
+				int entries = b_loop ? LOG_BUFF : Math.Max(m_count, LOG_MAX);
+				if (ss - LOG_MAX < -entries)
 				{
-					m_index_offset = -(LOG_BUFF - LOG_MAX);
+					m_index_offset = -(entries - LOG_MAX);
 				}
 				if (m_index_offset > 0)
 				{

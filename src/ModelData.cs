@@ -198,10 +198,10 @@ namespace ab2
 
 		public void Release()
 		{
-			m_tex.Release();
 			GlTexture glTexture = m_tex;
 			if (glTexture != null)
 			{
+				glTexture.Release();
 				glTexture.Dispose();
 			}
 			m_tex = null;

@@ -53,6 +53,7 @@ namespace ab2
 			{
 				for (int n = 0; n < (int)PB.JOYPAD_NUM; n++)
 					CAb2System.GetJoyPad(n).LockOff();
+				player.SetWindowState(true);		// the message window shows: so may the click-wait icon
 				Run(form, player);
 			}
 			player.Exit();
@@ -89,6 +90,7 @@ namespace ab2
 					if (mouse.Press(MB.R))
 					{
 						player.WindowSwitch("");
+						player.SetWindowState(CAb2System.GetMessage().GetDrawOnOff());
 					}
 					else if (mouse.Press(MB.L) || pad.Press(PB.B0))
 					{

@@ -190,7 +190,7 @@ namespace ab2.Tests
 		public void BgmRewindsAtItsLoopEnd()
 		{
 			CPlaySound ps = CPlaySound.Get();
-			ps.PlayBgmLoop(0, 100.0, 0.3f);		// a 1 s track, looped 0.1 s .. 0.3 s
+			ps.PlayBgmLoop(2, 100.0, 0.3f);		// a 0.5 s track (not the first), looped 0.1 s .. 0.3 s
 			Thread.Sleep(350);
 			Assert.True(ps.GetBgmPos() >= 300f);
 			ps.Update();
@@ -257,24 +257,86 @@ namespace ab2.Tests
 			Assert.True(seen);
 		}
 
+		// Items 7 and 9, 100x20 each, stacked from x, y.
+		static T Menu<T>(int x, int y) where T : MenuList, new()
+		{
+			T menu = new T();
+			menu.Add(7, 0, 0, 100, 20);
+			menu.Add(9, 0, 20, 100, 40);
+			menu.SetPos(x, y);
+			return menu;
+		}
+
 		[Fact]
 		public void MenuListExecReturnsTheClickedItemOnly()
 		{
-			MenuList menu = new MenuList();
-			menu.Add(7, 0, 0, 100, 20);
-			menu.Add(9, 0, 20, 100, 40);
-			menu.SetPos(200, 100);
+			MenuList menu = Menu<MenuList>(200, 100);
 			Mouse(WM_MOUSEMOVE, 250, 130);
 			CMouseInput.Get().Update();
 			Assert.Equal(-1, menu.Exec());
 			Mouse(WM_LBUTTONDOWN, 250, 130);
 			CMouseInput.Get().Update();
 			Assert.Equal(9, menu.Exec());
-			// Outside the draw range the item cannot be chosen.
+			// Nor can an item set no use, nor one outside the draw range.
+			menu.SetNoUse(9, true);
+			Assert.Equal(-1, menu.Exec());
+			menu.SetNoUse(9, false);
 			menu.SetDrawMax(1);
 			Assert.Equal(-1, menu.Exec());
 			Mouse(WM_LBUTTONUP, 250, 130);
 			CMouseInput.Get().Update();
+		}
+
+		[Fact]
+		public void SlideEndsWithTheItemsAtTheTarget()
+		{
+			SideSlideMenu menu = Menu<SideSlideMenu>(100, 400);
+			CAb2System.Update();
+			menu.MoveStart(300, 330, 1);
+			Thread.Sleep(5);
+			CAb2System.Update();
+			Mouse(WM_MOUSEMOVE, 350, 355);
+			Mouse(WM_LBUTTONDOWN, 350, 355);
+			CMouseInput.Get().Update();
+			Assert.Equal(9, menu.Exec());
+			Assert.False(menu.IsMove());
+			Mouse(WM_LBUTTONUP, 350, 355);
+			CMouseInput.Get().Update();
+		}
+
+		[Fact]
+		public void ShadowedTextKeepsTheChosenColour()
+		{
+			CDrawString ds = CDrawString.Get();
+			int r, g, b;
+			ds.GetFontColor(&r, &g, &b);
+			CAb2System.ScreenOpen();
+			CAb2System.GetScr().Clear();
+			ds.SetFontColor(255, 0, 0);
+			ds.SetPos(100, 100);
+			ds.DrawString(false, true, "W");
+			ds.SetPos(100, 200);
+			ds.DrawString("W");
+			Surface s = CAb2System.GetScr().GetSurface();
+			CAb2System.ScreenClose();
+			ds.SetFontColor(r, g, b);
+			int red = 0;
+			for (int i = 0; i < 800 * 600; i++)
+			{
+				uint c = ((uint*)s.Pixels)[i];
+				Assert.True((c & 0xFF) < 0x40, "white text");
+				red += (c >> 16 & 255) > 200 ? 1 : 0;
+			}
+			s.Dispose();
+			Assert.True(red > 20);
+		}
+
+		[Fact]
+		public void ModelWithoutTextureReleases()
+		{
+			float* vtx = stackalloc float[9];
+			uint* idx = stackalloc uint[3];
+			new ModelData(vtx, idx, 3, 3).Release();
 		}
 	}
 }

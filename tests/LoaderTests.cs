@@ -181,6 +181,60 @@ namespace ab2.Tests
 			anim.Dispose();
 		}
 
+		// A scaled frame draws exactly its source rectangle: the picture's red and blue halves are
+		// the two frames, each shown as one square of its own colour at twice its size.
+		[Fact]
+		public void ScaledFrameShowsOnlyItsOwnRectangle()
+		{
+			string path = Path.Combine(Dir, "halves.anm");
+			using (var w = new BinaryWriter(File.Create(path)))
+			{
+				w.Write(Encoding.UTF8.GetBytes(Png("halves.png", 128, 64, x => x < 64 ? Color.Red : Color.Blue)));
+				w.Write((byte)0);
+				w.Write(2);
+				for (int l = 0; l < 128; l += 64)
+				{
+					w.Write(1); w.Write(0); w.Write(0);
+					w.Write((float)l); w.Write(0f); w.Write(l + 64f); w.Write(64f);
+					w.Write(0); w.Write(0); w.Write(100000);
+					foreach (float still in new[] { 0f, 0f, 0f, 255f, 2f, 0f })
+					{
+						w.Write(1); w.Write(0); w.Write(still); w.Write(100000); w.Write(0);
+					}
+				}
+			}
+			var anim = new AnimObject();
+			anim.Load(path);
+			anim.AddPart(0);
+			anim.SetPosPart(anim.AddPart(1), 300, 0);
+			anim.SetPos(100, 100);
+			anim.Play();
+			anim.Exec();
+			Flush();
+			anim.Draw();
+			CAb2System.ScreenOpen();
+			CAb2System.CallDrawTask(null);
+			Surface s = CAb2System.GetScr().GetSurface();
+			CAb2System.ScreenClose();
+			uint* p = (uint*)s.Pixels;
+			// Edges are filtered: a pixel counts as its colour where that channel is over half.
+			foreach (int shift in new[] { 16, 0 })
+			{
+				int[] b = { 800, 600, -1, -1 };
+				for (int y = 0; y < 600; y++)
+					for (int x = 0; x < 800; x++)
+						if (((p[y * 800 + x] >> shift) & 255) > 128)
+						{
+							b[0] = Math.Min(b[0], x); b[1] = Math.Min(b[1], y);
+							b[2] = Math.Max(b[2], x); b[3] = Math.Max(b[3], y);
+						}
+				Assert.Equal(new[] { 127, 127 }, new[] { b[2] - b[0], b[3] - b[1] });
+				Assert.Equal(shift == 0 ? 400 : 100, b[0]);
+			}
+			s.Dispose();
+			anim.Dispose();
+		}
+
 		[Fact]
 		public void MissingAnimationFileLoadsNothing()
 		{

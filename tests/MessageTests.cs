@@ -60,11 +60,11 @@ namespace ab2.Tests
 
 		// One wheel message of `delta` (120 a notch) in a frame of the open log, then a frame
 		// without; false when the log closes.
-		static bool Wheel(int delta)
+		static bool Wheel(int delta, MessageLog log = null)
 		{
 			CMouseInput.Get().SetMessage(null, 0x20A, (uint)(delta << 16), 0);
 			CMouseInput.Get().Update();
-			bool open = CAb2System.GetMesLog().Exec();
+			bool open = (log ?? CAb2System.GetMesLog()).Exec();
 			CMouseInput.Get().Update();
 			return open;
 		}
@@ -217,6 +217,24 @@ namespace ab2.Tests
 			Assert.Equal(end, LogInk());
 			Assert.True(Wheel(-120));
 			Assert.Equal(end[1] - Font, LogInk()[1]);
+		}
+
+		[Fact]
+		public void LogStopsAtTheOldestEntryBeforeTheRingFills()
+		{
+			Harness.Init();
+			var log = new MessageLog();
+			log.SetMessage("Oldest", null);
+			for (int i = 0; i < 19; i++)
+				log.SetMessage(null, null);
+			for (int i = 0; i < 12; i++)
+				Assert.True(Wheel(120, log));
+			log.Draw();
+			Assert.InRange(Ink(0, 700)[1], Font, 2 * Font);		// on the first row
+			Assert.True(Wheel(-120, log));
+			log.Draw();
+			Assert.Equal(-1, Ink(0, 700)[2]);		// a row newer: it is gone
+			log.Dispose();
 		}
 
 		[Fact]

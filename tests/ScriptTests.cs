@@ -202,6 +202,22 @@ namespace ab2.Tests
 		}
 
 		[Fact]
+		public void ClickWaitIconShowsAboveTheWindowOnceTheMessageIsIn()
+		{
+			GameScriptPlayer p = Start("@WindowChange c\nHi.\n@InputWait\n");
+			p.SetWindowState(true);		// as the start does
+			int red = 0;
+			for (int i = 0; i < 200 && red < 0xF0; i++)
+			{
+				Frame(p);
+				using (Yanesdk.Draw.Surface s = CAb2System.GetScr().GetSurface())
+					red = (int)(((uint*)s.Pixels)[568 * 800 + 756] >> 16 & 255);
+			}
+			Assert.True(red >= 0xF0, "the white icon shows in full");
+			p.Exit();
+		}
+
+		[Fact]
 		public void MissingScriptIsRefusedAndEnds()
 		{
 			Harness.Init();

@@ -423,7 +423,12 @@ namespace Yanesdk.Draw
 			else
 				g.ResetClip();
 			g.TranslateTransform(DrawContext.ViewOffsetX + offsetX, DrawContext.ViewOffsetY + offsetY);
-			g.DrawImage(bmp, new[] { p0, p1, p2 }, new RectangleF(l, t, r - l, b - t), GraphicsUnit.Pixel, attributes);
+			// libgdiplus does not scale a source rectangle onto three points: the transform takes a
+			// plain rectangle onto them and the source rectangle is drawn into that.
+			var d = new Rectangle(0, 0, (int)global::System.Math.Ceiling(r - l), (int)global::System.Math.Ceiling(b - t));
+			using (var m = new Matrix(d, new[] { p0, p1, p2 }))
+				g.MultiplyTransform(m);
+			g.DrawImage(bmp, d, l, t, r - l, b - t, GraphicsUnit.Pixel, attributes);
 		}
 
 		/// <summary>A copy of the back buffer.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the Yanesdk game SDK: Yanesdk.Sound. No audio device is used and nothing is heard.
 // A sound reads its file through FileSys.Read, takes its length from the WAV header, and counts as
 // playing from Play until that length has passed (for ever while looping) or it is stopped.
-// Positions are in milliseconds; volumes are stored.
+// Positions are in milliseconds; the music position is that of the music channel (the BGM started
+// last), as the SDK keeps it. Volumes are stored.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -30,6 +31,10 @@ namespace Yanesdk.Sound
 		private static readonly SoundChunkManager chunkManager = new SoundChunkManager();
 
 		public static SoundChunkManager ChunkManager { get { return chunkManager; } }
+
+		/// <summary>The sound on the music channel: the BGM a SoundLoader started last. The music
+		/// position is its, whichever sound it is asked of.</summary>
+		internal static Sound Music;
 
 		private double length;      // ms; 0 when not loaded or unknown
 		private bool loaded;
@@ -126,21 +131,23 @@ namespace Yanesdk.Sound
 			}
 		}
 
-		/// <summary>Position in ms within the sound (wrapping while it loops); 0 when not playing.</summary>
+		/// <summary>Position in ms within the music (wrapping while it loops); 0 when none plays.</summary>
 		public float GetMusicPosition()
 		{
-			if (!IsPlaying)
+			Sound m = Music;
+			if (m == null || !m.IsPlaying)
 				return 0f;
-			double pos = Now - playStart;
-			if (length > 0 && pos >= length)
-				pos %= length;
+			double pos = Now - m.playStart;
+			if (m.length > 0 && pos >= m.length)
+				pos %= m.length;
 			return (float)pos;
 		}
 
-		/// <summary>Moves the playing position to ms.</summary>
+		/// <summary>Moves the music's playing position to ms.</summary>
 		public int SetMusicPosition(double ms)
 		{
-			playStart = Now - global::System.Math.Max(0, ms);
+			if (Music != null)
+				Music.playStart = Now - global::System.Math.Max(0, ms);
 			return 0;
 		}
 
@@ -209,7 +216,8 @@ namespace Yanesdk.Sound
 			if (bgm != -1 && bgm != no)
 				GetSound(bgm).Stop();
 			bgm = no;
-			return GetSound(no).Play();
+			Sound.Music = GetSound(no);
+			return Sound.Music.Play();
 		}
 
 		public int PlayBGMFade(int no, int ms)
@@ -222,7 +230,8 @@ namespace Yanesdk.Sound
 			if (bgm != -1 && bgm != no)
 				GetSound(bgm).FadeOut(ms);
 			bgm = no;
-			return GetSound(no).Play();
+			Sound.Music = GetSound(no);
+			return Sound.Music.Play();
 		}
 
 		public void StopBGM()
