@@ -397,7 +397,6 @@ namespace ab2
 			Surface s = CreateWhiteSurface();
 			m_white = new GlTexture();
 			m_white.SetSurface(s);
-			s.Release();
 			s.Dispose();
 		}
 

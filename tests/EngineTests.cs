@@ -50,16 +50,6 @@ namespace ab2.Tests
 			return t;
 		}
 
-		/// <summary>Runs one frame of the draw task and gives the back buffer.</summary>
-		static Surface Frame()
-		{
-			CAb2System.ScreenOpen();
-			CAb2System.CallDrawTask(null);
-			Surface s = CAb2System.GetScr().GetSurface();
-			CAb2System.ScreenClose();
-			return s;
-		}
-
 		static uint Pixel(Surface s, int x, int y)
 		{
 			return ((uint*)s.Pixels)[y * 800 + x];
@@ -203,7 +193,7 @@ namespace ab2.Tests
 		{
 			DrawTask.Draw(Solid(RED), 100, 100, Prio.CHAR_01);
 			DrawTask.Draw(Solid(BLUE), 100, 100, Prio.BG_00);
-			using (Surface s = Frame())
+			using (Surface s = Harness.Frame())
 				Assert.Equal(RED, Pixel(s, 104, 104));
 		}
 
@@ -215,7 +205,7 @@ namespace ab2.Tests
 			DrawTask.Draw(Solid(RED), 100, 100, (Prio)(-3));
 			DrawTask.Draw(Solid(RED), 200, 100, (Prio)40);
 			DrawTask.Draw(Solid(BLUE), 200, 100, Prio.SYSTEM_01);
-			using (Surface s = Frame())
+			using (Surface s = Harness.Frame())
 			{
 				Assert.Equal(BLUE, Pixel(s, 104, 104));
 				Assert.Equal(BLUE, Pixel(s, 204, 104));
@@ -229,13 +219,13 @@ namespace ab2.Tests
 			CAb2System.SetFrameSkip(true);
 			try
 			{
-				Frame().Dispose();
+				Harness.Frame().Dispose();
 			}
 			finally
 			{
 				CAb2System.SetFrameSkip(false);
 			}
-			using (Surface s = Frame())
+			using (Surface s = Harness.Frame())
 				Assert.Equal(BLACK, Pixel(s, 104, 104));
 		}
 
@@ -246,7 +236,7 @@ namespace ab2.Tests
 			CDrawString.MakeStringTexCloudy(t, "W", 0xFF0000, 4);
 			DrawTask.Draw(t, 0, 0, Prio.SPRITE_00);
 			bool seen = false;
-			using (Surface s = Frame())
+			using (Surface s = Harness.Frame())
 				for (int y = 0; y < t.Height; y++)
 					for (int x = 0; x < t.Width; x++)
 					{

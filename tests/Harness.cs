@@ -29,5 +29,15 @@ namespace ab2.Tests
 			CAb2System.Init((void*)form.Handle);
 			Form = form;
 		}
+
+		/// <summary>Draws what is queued, as a frame does, and gives a copy of the screen.</summary>
+		public static Yanesdk.Draw.Surface Frame()
+		{
+			CAb2System.ScreenOpen();
+			CAb2System.CallDrawTask(null);
+			Yanesdk.Draw.Surface s = CAb2System.GetScr().GetSurface();
+			CAb2System.ScreenClose();
+			return s;
+		}
 	}
 }

@@ -212,10 +212,7 @@ namespace ab2.Tests
 			anim.Exec();
 			Flush();
 			anim.Draw();
-			CAb2System.ScreenOpen();
-			CAb2System.CallDrawTask(null);
-			Surface s = CAb2System.GetScr().GetSurface();
-			CAb2System.ScreenClose();
+			Surface s = Harness.Frame();
 			uint* p = (uint*)s.Pixels;
 			// Edges are filtered: a pixel counts as its colour where that channel is over half.
 			foreach (int shift in new[] { 16, 0 })

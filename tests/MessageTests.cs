@@ -20,10 +20,7 @@ namespace ab2.Tests
 		// between x0 and x1 (right -1 when there are none).
 		static int[] Ink(int x0, int x1)
 		{
-			CAb2System.ScreenOpen();
-			CAb2System.CallDrawTask(null);
-			Surface s = CAb2System.GetScr().GetSurface();
-			CAb2System.ScreenClose();
+			Surface s = Harness.Frame();
 			int[] b = { int.MaxValue, int.MaxValue, -1, -1 };
 			uint* p = (uint*)s.Pixels;
 			for (int y = 0; y < s.Height; y++)
@@ -253,10 +250,7 @@ namespace ab2.Tests
 			Wheel(-120);
 			Wheel(120);
 			CAb2System.GetMesLog().Draw();
-			CAb2System.ScreenOpen();
-			CAb2System.CallDrawTask(null);
-			Surface s = CAb2System.GetScr().GetSurface();
-			CAb2System.ScreenClose();
+			Surface s = Harness.Frame();
 			CAb2System.GetMesLog().SetColor(255, 255, 255);
 			int red = 0, white = 0;
 			uint* p = (uint*)s.Pixels;

@@ -215,9 +215,7 @@ namespace Yanesdk.Sound
 		{
 			if (bgm != -1 && bgm != no)
 				GetSound(bgm).Stop();
-			bgm = no;
-			Sound.Music = GetSound(no);
-			return Sound.Music.Play();
+			return PlayMusic(no);
 		}
 
 		public int PlayBGMFade(int no, int ms)
@@ -229,6 +227,12 @@ namespace Yanesdk.Sound
 		{
 			if (bgm != -1 && bgm != no)
 				GetSound(bgm).FadeOut(ms);
+			return PlayMusic(no);
+		}
+
+		/// <summary>Plays BGM no on the music channel.</summary>
+		private int PlayMusic(int no)
+		{
 			bgm = no;
 			Sound.Music = GetSound(no);
 			return Sound.Music.Play();
