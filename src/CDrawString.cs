@@ -32,6 +32,9 @@ namespace ab2
     private int m_b;
     private int m_size;
     private int m_style;
+    /// <summary>The font file chosen last, or null when it was chosen by number (m_font_no)</summary>
+    private string m_font_file;
+    private int m_font_no;
     /// <summary>
     /// フォントタイプ情報ファイルのリスト
     /// </summary>
@@ -45,6 +48,7 @@ namespace ab2
       m_style = 0;
       m_font.Style = 0;
       m_font.Load("simhei.ttf",m_size,0);
+      m_font_file = "simhei.ttf";
       
       l_font_type = new List<string>();
       m_face = new Surface();
@@ -118,6 +122,7 @@ namespace ab2
             this.m_style=0;
             this.m_font.Style=0;
             this.m_font.Load("simhei.ttf",this.m_size,0);
+            this.m_font_file="simhei.ttf";
           }
           break;
         case FONT_TYPE.MSMINCHO:
@@ -126,6 +131,7 @@ namespace ab2
             this.m_style=1;
             this.m_font.Style=1;
             this.m_font.Load("simhei.ttf",this.m_size,0);
+            this.m_font_file="simhei.ttf";
           }
           break;
       }
@@ -137,6 +143,8 @@ namespace ab2
     {
       this.m_font.Release();
       this.m_font.Load(no,this.m_size);
+      this.m_font_file=null;
+      this.m_font_no=no;
     }
     /// <summary>
     /// フォント変更（文字列によるフォントファイル名による指定）
@@ -145,6 +153,7 @@ namespace ab2
     {
       this.m_font.Release();
       this.m_font.Load(str,this.m_size);
+      this.m_font_file=str;
     }
     /// <summary>
     /// フォント変更（文字の大きさ変更）
@@ -152,9 +161,14 @@ namespace ab2
     public void ChangeSize(int size)
     {
       this.m_size=size;
-      int mStyle=this.m_style;
+      // The font chosen last is loaded again at the new size.
       this.m_font.Release();
-      this.m_font.Load(mStyle,this.m_size);
+      if (this.m_font_file!=null)
+      {
+        this.m_font.Load(this.m_font_file,this.m_size);
+      }else{
+        this.m_font.Load(this.m_font_no,this.m_size);
+      }
     }
     public void SetFontColor(int r,int g,int b)
     {
@@ -536,11 +550,11 @@ namespace ab2
       	  if (a<255)
       	  {
       	    this.m_screen.SetColor(255,255,255,(int)a);
-      	    // The step between digits is the cell width minus the centring offset.
-      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate-left)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+      	    // The step between digits is the scaled cell width, so they sit side by side.
+      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
       	    this.m_screen.SetColor(255,255,255,255);
       	  }else{
-        	  this.m_screen.BltRotate(t,(int)(x-(int)(base_rate-left)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+        	  this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
         	}
       	  drw_c+=1;
       	  w=u;
@@ -558,10 +572,10 @@ namespace ab2
       	  if (a<255)
       	  {
       	    this.m_screen.SetColor(255,255,255,(int)a);
-      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate-left)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
       	    this.m_screen.SetColor(255,255,255,255);
       	  }else{
-      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate-left)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
       	  }
         }
       	this.b_plus=false;

@@ -119,8 +119,10 @@ namespace ab2
                 this.a_up[2]=true;
                 break;
               case 9:
-                // The wheel delta is the signed high word of wParam.
+                // The wheel delta is the signed high word of wParam; a new message is never taken
+                // for the old value, even when its delta is the same.
                 this.m_wheel=(int)((short)(wParam >> 16));
+                this.m_old_wheel=0;
                 break;
               default:
                 break;
@@ -159,8 +161,8 @@ namespace ab2
         this.a_up[i]=false;
       }
       int num=this.m_wheel;
-      // A wheel value that is unchanged over one more frame is cleared, so a single wheel message
-      // is reported for two Update calls.
+      // A wheel value that no new message has set since the last Update is cleared, so each wheel
+      // message is reported for one frame.
       if (num==this.m_old_wheel)
       {
         this.m_wheel=0;

@@ -220,9 +220,11 @@ namespace ab2
 		{
 			Sound sound = m_bgm.GetSound(no);
 			sound.Volume = m_bgmvol;
-			// Crossfaded tracks always loop, ignoring m_bgm_loop, and m_bgm_no is left unchanged.
+			// Crossfaded tracks always loop, ignoring m_bgm_loop; the new track becomes the current
+			// one, so the old one's end is not taken for its own.
 			sound.Loop = -1;
 			m_bgm.PlayBGMCrossFade(no, ms);
+			m_bgm_no = no;
 		}
 
 		public void StopBgm()

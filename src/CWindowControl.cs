@@ -77,17 +77,17 @@ namespace ab2{
         if ((short)wParam == 0)
         {
           m_disp.WindowMode();
-          // Index -20 is the extended window style; the masked bits are cleared from the stored
-          // style before it is written.
-          Win32.SetWindowLongA(m_hWnd, -20,m_wndStyle & ~720896 );
+          // Index -16 is the window style; the masked bits are cleared from the stored style
+          // before it is written.
+          Win32.SetWindowLongA(m_hWnd, -16,m_wndStyle & ~720896 );
           // Flag 32 applies the new frame style and flag 64 shows the window, so the style change
           // takes effect before the window is shown again.
           Win32.SetWindowPos(m_hWnd,IntPtr.Zero,0,0,150,26,(uint)32);
           Win32.SetWindowPos(m_hWnd,IntPtr.Zero,0,-100,150,26,(uint)64);
         }else{
-          // On reactivation the extended style is set to a fixed value and the window is made
-          // topmost (-1) at full-screen size before the display mode is switched back.
-          Win32.SetWindowLongA(m_hWnd,-20,-2046820352);
+          // On reactivation the window style is set to the fixed full-screen style and the window
+          // is made topmost (-1) at full-screen size before the display mode is switched back.
+          Win32.SetWindowLongA(m_hWnd,-16,-2046820352);
           Win32.SetWindowPos(m_hWnd,new IntPtr(-1),0,0,m_full_w,m_full_h,(uint)32);
           Win32.SetWindowPos(m_hWnd,new IntPtr(-1),0,0,m_full_w,m_full_h,(uint)64);
           // The display mode changes only after the window has been resized, so the window already

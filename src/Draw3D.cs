@@ -87,7 +87,7 @@ namespace ab2
 			}
 			Gl.glVertexPointer(3, 5126u, 0, (IntPtr)m_model.GetVertex());
 			// Draws the index list as triangles with 32-bit unsigned indices.
-			Gl.glDrawElements(7u, m_model.GetIndexNum(), 5125u, (IntPtr)m_model.GetIndex());
+			Gl.glDrawElements(4u, m_model.GetIndexNum(), 5125u, (IntPtr)m_model.GetIndex());
 			// Client states enabled above are disabled under the same conditions so later draws
 			// are not affected.
 			if (colDim != 0 && m_model.GetColor() != null)

@@ -141,6 +141,7 @@ namespace ab2
 		{
 			if (col == null)
 			{
+				FreeBuffer(a_col);
 				a_col = null;
 				m_cdim = 0;
 				return;

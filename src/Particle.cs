@@ -62,8 +62,8 @@ namespace ab2
             // (0, 0) and p = (0, 0) maps to (-400, 300).
             if (ParticleCtrl.GetPerspective())
             { /// 透視投影なら座標変換
-                pos.x = (float)((p.x - OFFX) - ParticleCtrl.offset_x);
-                pos.y = (float)(OFFY - p.y + ParticleCtrl.offset_y);
+                pos.x = (float)((p.x - OFFX) + ParticleCtrl.offset_x);
+                pos.y = (float)(OFFY - p.y - ParticleCtrl.offset_y);
                 pos.z = p.z;
             }
             else

@@ -248,7 +248,7 @@ namespace ab2 {
 			// Wraps the scroll start once a full loop has passed so t stays bounded; m_round_time
 			// must be nonzero, which needs SetScroll with a nonzero speed.
 			if(t > m_round_time) {
-				m_scroll_time = CAb2System.GetTimer().Time + t % m_round_time;
+				m_scroll_time = CAb2System.GetTimer().Time - t % m_round_time;
 			}
 			draw_size = new Size(p_texture.Width,p_texture.Height);
 			// m_scroll is pixels per second; at 50 and t 3000 ms the shift is 150 modulo width,
@@ -411,15 +411,15 @@ namespace ab2 {
 				int work;
 				int wstime = CAb2System.GetTimer().Time - m_quake_t_s;
 				
-				// Counts of zero become 1 to avoid division by zero; x_time is still zero when the
-				// time is smaller than the count, which makes the modulo throw.
+				// Counts of zero become 1 to avoid division by zero; a period is at least 1 ms, as
+				// a time of zero (endless) or one smaller than the count gives none.
 				if (m_quake_xc == 0) {
 					m_quake_xc = 1;
 				}
 				if (m_quake_yc == 0) {
 					m_quake_yc = 1;
 				}
-				int x_time = m_quake_time / m_quake_xc;
+				int x_time = Math.Max(m_quake_time / m_quake_xc, 1);
 				
 				SinTable sin = new SinTable();
 				work = m_quake_x;
@@ -434,7 +434,7 @@ namespace ab2 {
 				if (work != 0 ) {
 					int y_time = m_quake_yc;
 					if(y_time != 0) {
-						int y_time2 = m_quake_time / y_time;
+						int y_time2 = Math.Max(m_quake_time / y_time, 1);
 						float b = (float)Math.Sin((wstime%y_time2)/(float)y_time2 * Math.PI * 2);
 						m_offset_y = work * b;
 					}

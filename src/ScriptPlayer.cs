@@ -824,12 +824,13 @@ public abstract partial class ScriptPlayer : IDisposable
 				int cnt = m_quake_time;
 				// Period per swing in ticks; e.g. time 600 with count 3 gives 200, so at 250 ticks
 				// elapsed the angle is 50/200 of a full turn and the offset is lv_x * sin(pi/2) =
-				// lv_x. A time smaller than the count makes this zero and the modulo throws.
-				QuaketimeDecdOffsetx = cnt / m_quake_cnt_x;
+				// lv_x. The period is at least 1, as a time of zero (endless) or one smaller than the
+				// count gives none.
+				QuaketimeDecdOffsetx = Math.Max( cnt / m_quake_cnt_x, 1 );
 				float angle_x = (float)(cntLeft % QuaketimeDecdOffsetx) / QuaketimeDecdOffsetx * 6.28318548f;
 				offsetx = (int)( m_quake_lv_x * (double)(float)Math.Sin( angle_x ) );
 				m_offset_x = offsetx;
-				QuakeXCntDecdOffsetx = cnt / m_quake_cnt_y;
+				QuakeXCntDecdOffsetx = Math.Max( cnt / m_quake_cnt_y, 1 );
 				float angle_y = (float)( cntLeft % QuakeXCntDecdOffsetx ) / QuakeXCntDecdOffsetx * 6.28318548f;
 				offsety = (int)( m_quake_lv_y * (double)(float)Math.Sin( angle_y ) );
 				m_offset_y = offsety;

@@ -154,7 +154,7 @@ namespace ab2
 			CAb2System.GetExecTask().AddTask(m_pTransition_task, 0);
 			// The first frame is built and queued right away so the screen does not show a frame
 			// without the overlay before the task's first tick.
-			m_pTransition.CreateTransSurfaceP(1f, v_s);
+			m_pTransition.CreateTransSurfaceP(1f, v_e);
 			m_pTransition.Draw(Prio.FRONT_END);
 		}
 

@@ -98,6 +98,20 @@ namespace ab2.Tests
 		}
 
 		[Fact]
+		public void WheelNotchesInConsecutiveFramesEachCount()
+		{
+			CMouseInput mouse = CMouseInput.Get();
+			for (int i = 0; i < 2; i++)
+			{
+				Mouse(0x20A, 0, 0, 120u << 16);
+				mouse.Update();
+				Assert.Equal(120, mouse.Wheel());
+			}
+			mouse.Update();
+			Assert.Equal(0, mouse.Wheel());
+		}
+
+		[Fact]
 		public void PadZeroPressesAndReleasesThroughTheKeyboard()
 		{
 			JoyPadInput pad = CAb2System.GetJoyPad(0);
@@ -185,6 +199,19 @@ namespace ab2.Tests
 			Assert.True(ps.GetBgmPos() >= 300f);
 			ps.Update();
 			Assert.InRange(ps.GetBgmPos(), 100f, 250f);
+			ps.StopBgm();
+		}
+
+		[Fact]
+		public void CrossfadedBgmPlaysOnWhenTheOldOneEnds()
+		{
+			CPlaySound ps = CPlaySound.Get();
+			ps.PlayBgm(0);
+			ps.CrossfadeBgm(2, 50);
+			Thread.Sleep(100);
+			ps.Update();
+			Assert.Equal(2, SoundProbe.No);
+			Assert.True(ps.IsPlayBgm());
 			ps.StopBgm();
 		}
 
@@ -319,6 +346,54 @@ namespace ab2.Tests
 			}
 			s.Dispose();
 			Assert.True(red > 20);
+		}
+
+		[Fact]
+		public void ScaledDigitsSitSideBySide()
+		{
+			// "11" in the large digits (white cells 320/13 px wide) at scale 2: the tens digit
+			// is drawn a whole scaled cell left of the units digit.
+			DrawTask.Draw(11, 400, 300, 0, 2f, Prio.SPRITE_00, 255);
+			using (Surface s = Harness.Frame())
+			{
+				Assert.Equal(0xFFFFFFFF, Pixel(s, 360, 310));
+				Assert.Equal(BLACK, Pixel(s, 345, 310));
+			}
+		}
+
+		// Bright pixels of a string drawn in the current font.
+		static int TextInk(string text)
+		{
+			CDrawString ds = CDrawString.Get();
+			CAb2System.ScreenOpen();
+			CAb2System.GetScr().Clear();
+			ds.SetPos(0, 0);
+			ds.DrawString(text);
+			int n = 0;
+			using (Surface s = CAb2System.GetScr().GetSurface())
+				for (int i = 0; i < 800 * 600; i++)
+					n += (((uint*)s.Pixels)[i] & 0xFF) > 128 ? 1 : 0;
+			CAb2System.ScreenClose();
+			return n;
+		}
+
+		[Fact]
+		public void NewSizeKeepsTheChosenFont()
+		{
+			CDrawString ds = CDrawString.Get();
+			try
+			{
+				ds.ChangeSize(40);
+				ds.ChangeFont(1);		// serif
+				int serif = TextInk("Wig");
+				ds.ChangeSize(40);
+				Assert.Equal(serif, TextInk("Wig"));
+			}
+			finally
+			{
+				ds.ChangeFont(FONT_TYPE.MSGOTHIC);
+				ds.ChangeSize(26);
+			}
 		}
 
 		[Fact]

@@ -323,6 +323,14 @@ namespace ab2.Tests
 			Assert.Equal(0, DrawTask.m_offset_x);
 			Assert.Equal(0, DrawTask.m_offset_y);
 			p.Exit();
+
+			// A time of zero runs on, for the screen and the message window alike.
+			p = Start("@WindowChange c\n@MsgQuakeStart 4,0,6,0,0\n@QuakeStart 8,8,4,4,0\n@InputWait\n");
+			RunUntil(p, () => p.IsWait());
+			for (int i = 0; i < 5; i++)
+				Frame(p);
+			Assert.True(p.IsQuake());
+			p.Exit();
 		}
 
 		[Fact]
