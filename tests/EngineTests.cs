@@ -327,15 +327,14 @@ namespace ab2.Tests
 			CDrawString ds = CDrawString.Get();
 			int r, g, b;
 			ds.GetFontColor(&r, &g, &b);
-			CAb2System.ScreenOpen();
-			CAb2System.GetScr().Clear();
 			ds.SetFontColor(255, 0, 0);
-			ds.SetPos(100, 100);
-			ds.DrawString(false, true, "W");
-			ds.SetPos(100, 200);
-			ds.DrawString("W");
-			Surface s = CAb2System.GetScr().GetSurface();
-			CAb2System.ScreenClose();
+			Surface s = Harness.Frame(() =>
+			{
+				ds.SetPos(100, 100);
+				ds.DrawString(false, true, "W");
+				ds.SetPos(100, 200);
+				ds.DrawString("W");
+			});
 			ds.SetFontColor(r, g, b);
 			int red = 0;
 			for (int i = 0; i < 800 * 600; i++)
@@ -365,15 +364,10 @@ namespace ab2.Tests
 		static int TextInk(string text)
 		{
 			CDrawString ds = CDrawString.Get();
-			CAb2System.ScreenOpen();
-			CAb2System.GetScr().Clear();
-			ds.SetPos(0, 0);
-			ds.DrawString(text);
 			int n = 0;
-			using (Surface s = CAb2System.GetScr().GetSurface())
+			using (Surface s = Harness.Frame(() => { ds.SetPos(0, 0); ds.DrawString(text); }))
 				for (int i = 0; i < 800 * 600; i++)
 					n += (((uint*)s.Pixels)[i] & 0xFF) > 128 ? 1 : 0;
-			CAb2System.ScreenClose();
 			return n;
 		}
 

@@ -30,11 +30,13 @@ namespace ab2.Tests
 			Form = form;
 		}
 
-		/// <summary>Draws what is queued, as a frame does, and gives a copy of the screen.</summary>
-		public static Yanesdk.Draw.Surface Frame()
+		/// <summary>Draws what is queued, as a frame does, then what `draw` draws straight onto the
+		/// screen, and gives a copy of the screen.</summary>
+		public static Yanesdk.Draw.Surface Frame(Action draw = null)
 		{
 			CAb2System.ScreenOpen();
 			CAb2System.CallDrawTask(null);
+			draw?.Invoke();
 			Yanesdk.Draw.Surface s = CAb2System.GetScr().GetSurface();
 			CAb2System.ScreenClose();
 			return s;
