@@ -67,7 +67,7 @@ namespace ab2
       CAb2System.GetScr().Unselect();
   	}
   	
-  	private void fx(){
+  	private void Destroy(){
   	  m_font.Release();
   	  if(m_face != null)
   	  {
@@ -723,7 +723,7 @@ namespace ab2
     {
       if (a)
       {
-        this.fx();
+        this.Destroy();
       }
     }
     public void Dispose()

@@ -24,7 +24,7 @@ namespace ab2{
     private int m_col;
     private int m_full_w;
     private int m_full_h;
-    private void fw()
+    private void Destroy()
     {
     }
     /// <summary>

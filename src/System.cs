@@ -51,7 +51,7 @@ namespace ab2
 
 		}
 
-		private void hp()
+		private void Destroy()
 		{
 
 		}
