@@ -80,8 +80,8 @@ namespace ab2
 			this.m_tex.Release();
 			this.m_pic.Release();
 			this.m_base.Release();
-			Module1.fu(this.a_rule);
-			Module1.fu(this.a_pallet);
+			Marshal.FreeHGlobal((IntPtr)this.a_rule);
+			Marshal.FreeHGlobal((IntPtr)this.a_pallet);
 			this.b_inited = false;
 		}
 

@@ -93,8 +93,8 @@ namespace ab2 {
 				if (face != null) {
 					face.Dispose();
 				}
-				UnmanagedMemoryPointer.MfreeVP(start_byte);
-				UnmanagedMemoryPointer.MfreeVP(anim_data);
+				Marshal.FreeHGlobal((IntPtr)start_byte);
+				Marshal.FreeHGlobal((IntPtr)anim_data);
 			}
 		}
 		public void Release() {
@@ -121,15 +121,6 @@ namespace ab2 {
 		public void Dispose() {
 			this.Dispose(true);
 			GC.SuppressFinalize(this);
-		}
-	}
-
-	public static unsafe class UnmanagedMemoryPointer {
-		public static void MfreeVP(int* p) {
-			Marshal.FreeHGlobal((IntPtr)p);
-		}
-		public static void MfreeVP(sbyte* p) {
-			Marshal.FreeHGlobal((IntPtr)p);
 		}
 	}
 }
