@@ -136,30 +136,22 @@ public abstract partial class ScriptPlayer : IDisposable
 	{
 		m_voice?.Dispose();
 		// Only the first m_line_num entries are released; a_line must hold at least that many.
-		int i = 0;
-		if( 0 < m_line_num ) {
-			do {
-				a_line[i]?.Dispose();
-				i++;
-			} while( i < m_line_num );
+		for( int i = 0; i < m_line_num; i++ ) {
+			a_line[i]?.Dispose();
 		}
 		a_line = null;
 		foreach( var draw in l_draw ) {
 			draw?.Dispose();
 		}
 		l_draw.Clear();
-		( l_draw as IDisposable )?.Dispose();
 		foreach( var anim in l_anim ) {
 			anim?.Dispose();
 		}
 		l_anim.Clear();
-		( l_anim as IDisposable )?.Dispose();
 		m_camera?.Dispose();
 		a_comfunc = null;
 		p_dic.Clear();
-		( p_dic as IDisposable )?.Dispose();
 		p_func_dic.Clear();
-		( p_func_dic as IDisposable )?.Dispose();
 		a_scrpt_cmd = null;
 		DrawTask.SetOffset( 0, 0 );
 		b_event_mode = false;
@@ -228,11 +220,10 @@ public abstract partial class ScriptPlayer : IDisposable
 	public void WaitRelease()
 	{
 		if( (CAb2System.GetMessage().IsEnd()) ) {
-			BitFlag a = m_state;
 			// Releases the click wait only when no transition (bit 1) is running, so a click
 			// during a transition is ignored rather than skipping the wait.
-			if( !a.Get( 1 ) && a.Get( 0 ) ) {
-				a.Off( 0 );
+			if( !m_state.Get( 1 ) && m_state.Get( 0 ) ) {
+				m_state.Off( 0 );
 				CAb2System.GetMessage().Clear();
 				m_voice.Stop();
 				ClickWaitIconOnOff( false );
@@ -270,21 +261,17 @@ public abstract partial class ScriptPlayer : IDisposable
 			m_jump_label = JUMP_DISABLE;
 		}
 
-		BitFlag q;
-		int i;
 		if( !m_state.Get( 0 ) ) {							// イベント待ち
 			for( ; ; ) {
-				q = m_state;
 				// Bits 3, 1 and 5 (interval wait, transition, choice) stop line processing for
 				// this frame; lines resume on a later call once Exec clears them.
-				if( q.Get( 3 ) || q.Get( 1 ) || q.Get( 5 ) ) {
+				if( m_state.Get( 3 ) || m_state.Get( 1 ) || m_state.Get( 5 ) ) {
 					break;
 				}
-				i = m_line_count;
-				if( i >= m_line_num ) {
+				if( m_line_count >= m_line_num ) {
 					break;
 				}
-				LineData a = a_line[ i ];
+				LineData a = a_line[ m_line_count ];
 				if( a.m_cmd != -1 ) {
 					CommandExec();
 				} else {
@@ -293,7 +280,7 @@ public abstract partial class ScriptPlayer : IDisposable
 				// The cursor advances after the command runs, so a command that sets m_line_count
 				// (a label jump, EventPlay, NextFileInit) lands one line past the target; a jump
 				// to a label line resumes on the line after it.
-				m_line_count = m_line_count + 1;
+				m_line_count++;
 				// InputWait sets bit 0, so the loop stops right after a click-wait command and
 				// leaves the following lines for after WaitRelease.
 				if( m_state.Get( 0 ) ) {
@@ -303,7 +290,6 @@ public abstract partial class ScriptPlayer : IDisposable
 		}
 
 		if( m_state.Get( 1 ) ) {								// トランジション待ち
-			TransitionTask.Get();
 			if( !TransitionTask.IsTrans() ) {
 				m_state.Off( 1 );
 			}
@@ -341,11 +327,10 @@ public abstract partial class ScriptPlayer : IDisposable
 		}
 		m_skip_flag = false;
 
-		q = m_state;
 		// The script ends only when no message, wait, transition or choice is pending and the
 		// cursor has reached the line count; any one pending state keeps the player alive past the
 		// last line.
-		if( !q.Get( 0 ) && !q.Get( 3 ) && !q.Get( 1 ) && !q.Get( 5 ) && m_line_count >= m_line_num ) {	// スクリプト終了
+		if( !m_state.Get( 0 ) && !m_state.Get( 3 ) && !m_state.Get( 1 ) && !m_state.Get( 5 ) && m_line_count >= m_line_num ) {	// スクリプト終了
 			return false;
 		}
 
@@ -391,22 +376,20 @@ public abstract partial class ScriptPlayer : IDisposable
 	{
 		bool set_msg = false;
 		bool set_name_flag = false;
-		BitFlag q;
 		foreach( var a in l_draw ) {
-			q = a.m_state;
-			if( q.Get( 15 ) ) {
+			if( a.m_state.Get( (int)SD_STATE.MWIN ) ) {
 				if( b ) {
-					q.On( 21 );
+					a.m_state.On( (int)SD_STATE.DRAW_ON );
 				} else {
-					q.Off( 21 );
+					a.m_state.Off( (int)SD_STATE.DRAW_ON );
 				}
-				CAb2System.GetMessage().DrawOnOff( a.m_state.Get( 21 ) );
+				CAb2System.GetMessage().DrawOnOff( a.m_state.Get( (int)SD_STATE.DRAW_ON ) );
 				set_msg = true;
-			} else if( q.Get( 16 ) || q.Get( 17 ) || q.Get( 18 ) || q.Get( 19 ) ) {
+			} else if( a.m_state.Get( (int)SD_STATE.NAME_WIN_L, (int)SD_STATE.NAME_R ) ) {
 				if( b ) {
-					q.On( 21 );
+					a.m_state.On( (int)SD_STATE.DRAW_ON );
 				} else {
-					q.Off( 21 );
+					a.m_state.Off( (int)SD_STATE.DRAW_ON );
 				}
 				set_name_flag = true;
 			}
@@ -423,8 +406,6 @@ public abstract partial class ScriptPlayer : IDisposable
 
 
 	public void WindowSwitch( string str ) {
-		BitFlag q;
-		BitFlag p;
 		bool set_msg = false;
 		bool set_name_flag = false;
 		// Argument "0" or "1" forces off or on; anything else, including empty, toggles each
@@ -441,22 +422,19 @@ public abstract partial class ScriptPlayer : IDisposable
 			}
 		}
 		foreach( var a in l_draw ) {
-			q = a.m_state;
-			if( q.Get( 15 ) ) {
-				p = q;
-				if( p.Get( 21 ) ) {
-					p.Off( 21 );
+			if( a.m_state.Get( (int)SD_STATE.MWIN ) ) {
+				if( a.m_state.Get( (int)SD_STATE.DRAW_ON ) ) {
+					a.m_state.Off( (int)SD_STATE.DRAW_ON );
 				} else {
-					p.On( 21 );
+					a.m_state.On( (int)SD_STATE.DRAW_ON );
 				}
-				CAb2System.GetMessage().DrawOnOff( a.m_state.Get( 21 ) );
+				CAb2System.GetMessage().DrawOnOff( a.m_state.Get( (int)SD_STATE.DRAW_ON ) );
 				set_msg = true;
-			} else if( q.Get( 16 ) || q.Get( 17 ) || q.Get( 18 ) || q.Get( 19 ) ) {
-				p = q;
-				if( p.Get( 21 ) ) {
-					p.Off( 21 );
+			} else if( a.m_state.Get( (int)SD_STATE.NAME_WIN_L, (int)SD_STATE.NAME_R ) ) {
+				if( a.m_state.Get( (int)SD_STATE.DRAW_ON ) ) {
+					a.m_state.Off( (int)SD_STATE.DRAW_ON );
 				} else {
-					p.On( 21 );
+					a.m_state.On( (int)SD_STATE.DRAW_ON );
 				}
 				set_name_flag = true;
 			}
@@ -477,7 +455,7 @@ public abstract partial class ScriptPlayer : IDisposable
 	{
 		ScriptDraw scriptDraw = new ScriptDraw( file, Prio.WINDOW_00 );
 		scriptDraw.SetPos( x, y );
-		scriptDraw.m_state.On( 15 );
+		scriptDraw.m_state.On( (int)SD_STATE.MWIN );
 		scriptDraw.SetAlphaMax( a );
 		scriptDraw.FadeStart( time, 1 );
 		l_draw.Add( scriptDraw );
@@ -528,7 +506,7 @@ public abstract partial class ScriptPlayer : IDisposable
 		if( m_l_name_window_filename != null ) {
 			ScriptDraw scriptDraw = new ScriptDraw( m_l_name_window_filename, Prio.WINDOW_00 );
 			scriptDraw.SetPos( NWINL_X, NWINL_Y );
-			scriptDraw.m_state.On( 16 );
+			scriptDraw.m_state.On( (int)SD_STATE.NAME_WIN_L );
 			scriptDraw.SetAlphaMax( m_win_alpha );
 			scriptDraw.FadeStart( DRAW_FADETIME, 1 );
 			l_draw.Add( scriptDraw );
@@ -544,7 +522,7 @@ public abstract partial class ScriptPlayer : IDisposable
 		if( m_r_name_window_filename != null ) {
 			ScriptDraw scriptDraw = new ScriptDraw( m_r_name_window_filename, Prio.WINDOW_00 );
 			scriptDraw.SetPos( NWINR_X, NWINR_Y );
-			scriptDraw.m_state.On( 17 );
+			scriptDraw.m_state.On( (int)SD_STATE.NAME_WIN_R );
 			scriptDraw.SetAlphaMax( m_win_alpha );
 			scriptDraw.FadeStart( DRAW_FADETIME, 1 );
 			l_draw.Add( scriptDraw );
@@ -564,19 +542,14 @@ public abstract partial class ScriptPlayer : IDisposable
 			} else {
 				CAb2System.GetMessage().Skip();
 			}
-			var enumerator = l_draw.GetEnumerator();
-			if( enumerator.MoveNext() ) {
-				do {
-					enumerator.Current.SetExecPercent( 1f );
-				} while( enumerator.MoveNext() );
+			foreach( var d in l_draw ) {
+				d.SetExecPercent( 1f );
 			}
 			DrawTask.SetOffset( 0, 0 );
 			m_camera.Skip();
 			// Transition skipping happens only while one is in progress.
-			TransitionTask.Get();
 			if( TransitionTask.IsTrans() ) {
-				TransitionTask.Get();
-			    TransitionTask.Skip();
+				TransitionTask.Skip();
 			}
 			m_skip_flag = true;
 		}
@@ -596,16 +569,15 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	public bool IsScriptDraw( SD_STATE s )
 	{
-		bool r = true;
 		foreach ( var a in l_draw ) {
-			if( a.m_state.Get( (int)s ) == r ) {
+			if( a.m_state.Get( (int)s ) ) {
 				return true;
 			}
 		}
 		// Animations are checked after drawings; either kind carrying the flag counts.
 		int i = l_anim.Count;
 		while( --i >= 0 ) {
-			if( l_anim[ i ].m_state.Get( (int)s ) == r ) {
+			if( l_anim[ i ].m_state.Get( (int)s ) ) {
 				return true;
 			}
 		}
@@ -618,9 +590,8 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	public string GetDrawFileName( SD_STATE s )
 	{
-		bool r = true;
 		foreach( var a in l_draw ) {
-			if( a.m_state.Get( (int)s ) == r ) {
+			if( a.m_state.Get( (int)s ) ) {
 				return a.GetFileName();
 			}
 		}
@@ -633,14 +604,11 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	public bool IsAgreeFileName( string f1, string f2 )
 	{
-		char[] a = new char[ 2 ];
-		a[ 0 ] = '/';
-		a[ 1 ] = '_';
 		// Compares the third part when both names are split on '/' and '_'; names with fewer than
 		// three parts throw.
-		string[] f2split = f1.Split( a );
-		string[] point1split = f2.Split( a );
-		return string.Compare( f2split[ 2 ], point1split[ 2 ] ) == 0;
+		string[] f1split = f1.Split( '/', '_' );
+		string[] f2split = f2.Split( '/', '_' );
+		return string.Compare( f1split[ 2 ], f2split[ 2 ] ) == 0;
 	}
 
 
@@ -649,35 +617,27 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	public virtual void DrawBg( string str )
 	{
-		bool r = true;
-		if( !str.Equals( string.Empty ) == r ) {
+		if( !str.Equals( string.Empty ) ) {
 			a_scrpt_cmd[ 0 ] = str;
-			char[] sep = new char[]{ ',' };
-			string[] a = str.Split( sep );
-			int i = 0;
-			if( 0 < a.Length ) {
-				do {
-					a[ i ] = a[ i ].Trim();
-					i++;
-				} while( i < a.Length );
+			string[] a = str.Split( ',' );
+			for( int i = 0; i < a.Length; i++ ) {
+				a[ i ] = a[ i ].Trim();
 			}
 			int j = 0;
 			if( a.Length >= 2 ) {
 				j = CAb2System.StrToVal( a[ 1 ] );
 			}
-			string r6_my1 = m_bg_head;
-			r6_my1 = r6_my1 + a[ 0 ];
-			ScriptDraw scriptDraw = new ScriptDraw( r6_my1, Prio.BG_01 );
+			ScriptDraw scriptDraw = new ScriptDraw( m_bg_head + a[ 0 ], Prio.BG_01 );
 			// A second argument of 0 (or none) replaces the main background, offset by the
 			// background margin; any other value replaces the optional overlay layer at the
 			// origin.
 			if( j == 0 ) {
 				Delete( SD_STATE.BG, DRAW_FADETIME );
-				scriptDraw.m_state.On( 0 );
+				scriptDraw.m_state.On( (int)SD_STATE.BG );
 				scriptDraw.SetPos( -BG_SPACE_X, -BG_SPACE_Y );
 			} else {
 				Delete( SD_STATE.BG_OPT, DRAW_FADETIME );
-				scriptDraw.m_state.On( 5 );
+				scriptDraw.m_state.On( (int)SD_STATE.BG_OPT );
 				scriptDraw.SetPos( 0, 0 );
 			}
 			scriptDraw.FadeStart( DRAW_FADETIME, 1 );
@@ -691,42 +651,32 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	public void Delete( SD_STATE s, int t )
 	{
-		bool r = true;
-		int i, j;
 		bool has_draw = false;
 		// Walks backwards so removing an entry does not shift the indices still to be visited.
-		i = l_draw.Count;
-		if( --i >= 0 ) {
-			do {
-				if( l_draw[ i ].m_state.Get( (int)s ) == r ) {
-					// During a transition the drawing is removed at once; otherwise it fades out
-					// over t and loses the flag, so it no longer matches later lookups while
-					// fading.
-					if( m_state.Get( 1 ) ) {
-						l_draw[ i ]?.Dispose();
-						l_draw.Remove( l_draw[ i ] );
-					} else {
-						l_draw[ i ].FadeStart( t, -1 );
-						l_draw[ i ].m_state.Off( (int)s );
-					}
-					has_draw = true;
+		for( int i = l_draw.Count - 1; i >= 0; i-- ) {
+			if( l_draw[ i ].m_state.Get( (int)s ) ) {
+				// During a transition the drawing is removed at once; otherwise it fades out
+				// over t and loses the flag, so it no longer matches later lookups while
+				// fading.
+				if( m_state.Get( 1 ) ) {
+					l_draw[ i ]?.Dispose();
+					l_draw.Remove( l_draw[ i ] );
+				} else {
+					l_draw[ i ].FadeStart( t, -1 );
+					l_draw[ i ].m_state.Off( (int)s );
 				}
-			} while( --i >= 0 );
+				has_draw = true;
+			}
 		}
 		// Animations are searched only when no drawing carried the flag; a flag present on both
 		// kinds clears only the drawings.
 		if( has_draw ) {
 			return;
 		}
-		else {
-			j = l_anim.Count;
-			if( --j >= 0 ) {
-				do {
-					if( l_anim[ j ].m_state.Get( (int)s ) == r ) {
-						l_anim[ j ]?.Dispose();
-						l_anim.Remove( l_anim[ j ] );
-					}
-				} while( --j >= 0 );
+		for( int j = l_anim.Count - 1; j >= 0; j-- ) {
+			if( l_anim[ j ].m_state.Get( (int)s ) ) {
+				l_anim[ j ]?.Dispose();
+				l_anim.Remove( l_anim[ j ] );
 			}
 		}
 	}
@@ -765,25 +715,11 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	unsafe public static void String2SplitVal( int* arg, int n, string str )
 	{
-		char[] c = new char[2];
-		c[0] = ',';
-		c[1] = '=';
-		string[] f = str.Split( c );
-		int len = f.Length;
-		int len2;
+		string[] f = str.Split( ',', '=' );
 		// Fills at most n slots, and fewer when the string has fewer fields; remaining slots keep
 		// their old values.
-		if( n < len ) {
-			len2 = n;
-		} else {
-			len2 = len;
-		}
-		int i = 0;
-		if( 0 < len2 ) {
-			do {
-				*(arg + i) = CAb2System.StrToVal( f[ i ] );
-				i++;
-			} while( i < len2 );
+		for( int i = 0; i < n && i < f.Length; i++ ) {
+			arg[ i ] = CAb2System.StrToVal( f[ i ] );
 		}
 	}
 
@@ -811,9 +747,9 @@ public abstract partial class ScriptPlayer : IDisposable
 			} else {
 				int offsety;
 				int offsetx;
-				int QuaketimeDecdOffsetx;
-				int QuakeXCntDecdOffsetx;
-				int cntLeft = CAb2System.GetTimer().Time - m_quake_start;
+				int period_x;
+				int period_y;
+				int elapsed = CAb2System.GetTimer().Time - m_quake_start;
 				// Counts of zero are raised to one to avoid division by zero below.
 				if( m_quake_cnt_x == 0 ) {
 					m_quake_cnt_x = 1;
@@ -821,17 +757,16 @@ public abstract partial class ScriptPlayer : IDisposable
 				if( m_quake_cnt_y == 0 ) {
 					m_quake_cnt_y = 1;
 				}
-				int cnt = m_quake_time;
 				// Period per swing in ticks; e.g. time 600 with count 3 gives 200, so at 250 ticks
 				// elapsed the angle is 50/200 of a full turn and the offset is lv_x * sin(pi/2) =
 				// lv_x. The period is at least 1, as a time of zero (endless) or one smaller than the
 				// count gives none.
-				QuaketimeDecdOffsetx = Math.Max( cnt / m_quake_cnt_x, 1 );
-				float angle_x = (float)(cntLeft % QuaketimeDecdOffsetx) / QuaketimeDecdOffsetx * 6.28318548f;
+				period_x = Math.Max( m_quake_time / m_quake_cnt_x, 1 );
+				float angle_x = (float)(elapsed % period_x) / period_x * 6.28318548f;
 				offsetx = (int)( m_quake_lv_x * (double)(float)Math.Sin( angle_x ) );
 				m_offset_x = offsetx;
-				QuakeXCntDecdOffsetx = Math.Max( cnt / m_quake_cnt_y, 1 );
-				float angle_y = (float)( cntLeft % QuakeXCntDecdOffsetx ) / QuakeXCntDecdOffsetx * 6.28318548f;
+				period_y = Math.Max( m_quake_time / m_quake_cnt_y, 1 );
+				float angle_y = (float)( elapsed % period_y ) / period_y * 6.28318548f;
 				offsety = (int)( m_quake_lv_y * (double)(float)Math.Sin( angle_y ) );
 				m_offset_y = offsety;
 				DrawTask.SetOffset( offsetx, offsety );
@@ -862,13 +797,10 @@ public abstract partial class ScriptPlayer : IDisposable
 				DrawTask.Draw( m_board, 0, 0, null, size, Prio.FRONT_END );
 			}
 		} else {
-			int num;
-			num = m_flash_num - 1;
-			m_flash_num = num;
-			if( num > 0 ) {
+			m_flash_num--;
+			if( m_flash_num > 0 ) {
 				m_flash_time = CAb2System.GetTimer().Time;
-				int n = b_flash_draw != true ? 1 : 0;
-				b_flash_draw = n != 0;
+				b_flash_draw = !b_flash_draw;
 			}
 		}
 	}
@@ -879,14 +811,13 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	public void ClickWaitIconOnOff( bool b )
 	{
-		bool r = true;
 		// Only the first animation with bit 20 (the click-wait icon) is changed.
 		foreach( var d in l_anim ) {
-			if( d.m_state.Get( 20 ) == r ) {
+			if( d.m_state.Get( (int)SD_STATE.CLICK_WAIT ) ) {
 				if( b ) {
-					d.m_state.On( 21 );
+					d.m_state.On( (int)SD_STATE.DRAW_ON );
 				} else {
-					d.m_state.Off( 21 );
+					d.m_state.Off( (int)SD_STATE.DRAW_ON );
 				}
 				break;
 			}
@@ -900,18 +831,12 @@ public abstract partial class ScriptPlayer : IDisposable
 	public void AnimPause( bool b )
 	{
 		if( b ) {
-			var enumerator = l_anim.GetEnumerator();
-			if( enumerator.MoveNext() ) {
-				do {
-					enumerator.Current.Pause();
-				} while( enumerator.MoveNext() );
+			foreach( var a in l_anim ) {
+				a.Pause();
 			}
 		} else {
-			var enumerator2 = l_anim.GetEnumerator();
-			if( enumerator2.MoveNext() ) {
-				do {
-					enumerator2.Current.Play();
-				} while( enumerator2.MoveNext() );
+			foreach( var a in l_anim ) {
+				a.Play();
 			}
 		}
 	}
@@ -1034,29 +959,27 @@ public abstract partial class ScriptPlayer : IDisposable
 		if( string.Compare( m_name_l, str ) != 0 ) {
 			m_name_l = str;
 			Delete( SD_STATE.NAME_L, DRAW_FADETIME );
-			int num = CDrawString.Get().GetFontSize() * str.Length;
-			GlTexture glTexture2 = new GlTexture();
-			CDrawString.Get();
-			CDrawString.MakeStringTexCloudy( glTexture2, str, (uint)SHADOW_COL, SHADOW_LV );
-			ScriptDraw scriptDraw2 = new ScriptDraw( glTexture2, Prio.MESSAGE_00S );
-			int shadow_left = SHADOW_LV >> 1;
+			int text_w = CDrawString.Get().GetFontSize() * str.Length;
+			GlTexture shadowTexture = new GlTexture();
+			CDrawString.MakeStringTexCloudy( shadowTexture, str, (uint)SHADOW_COL, SHADOW_LV );
+			ScriptDraw shadowDraw = new ScriptDraw( shadowTexture, Prio.MESSAGE_00S );
+			int shadow_off = SHADOW_LV >> 1;
 			// Centres the name in the name window of width N_W, estimating text width as font size
 			// times character count; e.g. N_W 200, size 20, 4 chars gives (200-80)/2 = 60. The
 			// shadow copy is shifted by half the shadow level on both axes.
-			int num2 = ( N_W - num >> 1 ) + ( SHADOW_LV >> 1 );
-			scriptDraw2.SetPos( NWINL_X + num2, NL_Y + shadow_left );
-			scriptDraw2.m_state.On( 18 );
-			scriptDraw2.SetAlphaMax( 255 );
-			scriptDraw2.FadeStart( DRAW_FADETIME, 1 );
-			l_draw.Add( scriptDraw2 );
+			int shadow_x = ( N_W - text_w >> 1 ) + ( SHADOW_LV >> 1 );
+			shadowDraw.SetPos( NWINL_X + shadow_x, NL_Y + shadow_off );
+			shadowDraw.m_state.On( (int)SD_STATE.NAME_L );
+			shadowDraw.SetAlphaMax( 255 );
+			shadowDraw.FadeStart( DRAW_FADETIME, 1 );
+			l_draw.Add( shadowDraw );
 			GlTexture glTexture = new GlTexture();
 			CDrawString.Get().SetFontColor( 255, 255, 255 );
-			CDrawString.Get();
 			CDrawString.MakeStringTexture( glTexture, str );
 			ScriptDraw scriptDraw = new ScriptDraw( glTexture, Prio.MESSAGE_00 );
-			int num3 = N_W - num >> 1;
-			scriptDraw.SetPos( NWINL_X + num3, NL_Y );
-			scriptDraw.m_state.On( 18 );
+			int x = N_W - text_w >> 1;
+			scriptDraw.SetPos( NWINL_X + x, NL_Y );
+			scriptDraw.m_state.On( (int)SD_STATE.NAME_L );
 			scriptDraw.SetAlphaMax( 255 );
 			scriptDraw.FadeStart( DRAW_FADETIME, 1 );
 			l_draw.Add( scriptDraw );
@@ -1075,16 +998,14 @@ public abstract partial class ScriptPlayer : IDisposable
 			Delete( SD_STATE.NAME_R, DRAW_FADETIME );
 			GlTexture glTexture = new GlTexture();
 			CDrawString.Get().SetFontColor( 255, 255, 255 );
-			CDrawString.Get();
 			CDrawString.MakeStringTexture( glTexture, str );
 			ScriptDraw scriptDraw = new ScriptDraw( glTexture, Prio.WINDOW_01 );
-			int num;
-			int num2 = CDrawString.Get().GetFontSize() * str.Length;
+			int text_w = CDrawString.Get().GetFontSize() * str.Length;
 			// Same centring as the left name, computed as half width minus half text width; odd
 			// values can differ by one pixel from the left form.
-			num = ( N_W >> 1 ) - ( num2 >> 1 );
-			scriptDraw.SetPos( NR_X + num, NR_Y );
-			scriptDraw.m_state.On( 19 );
+			int x = ( N_W >> 1 ) - ( text_w >> 1 );
+			scriptDraw.SetPos( NR_X + x, NR_Y );
+			scriptDraw.m_state.On( (int)SD_STATE.NAME_R );
 			scriptDraw.SetAlphaMax( 255 );
 			scriptDraw.FadeStart( DRAW_FADETIME, 1 );
 			l_draw.Add( scriptDraw );
@@ -1097,22 +1018,17 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	protected void PlaySe( string str )
 	{
-		bool r = true;
-		if( str.Equals( string.Empty ) != r ) {
-			char[] c = new char[ 1 ];
-			c[ 0 ] = '=';
-			string[] a = str.Split( c );
-			if( a[ 0 ].Equals( string.Empty ) != r ) {
+		if( !str.Equals( string.Empty ) ) {
+			string[] a = str.Split( '=' );
+			if( !a[ 0 ].Equals( string.Empty ) ) {
 				// "l=N" plays effect N looping, "s=N" stops effect N, anything else plays its
 				// number once; "l" or "s" without "=" throws on a[1].
 				switch( a[ 0 ][ 0 ] ) {
 				case 'l':
-					int q = CAb2System.StrToVal( a[ 1 ] );
-					CPlaySound.Get().PlaySe( q, -1 );
+					CPlaySound.Get().PlaySe( CAb2System.StrToVal( a[ 1 ] ), -1 );
 					break;
 				case 's':
-					int r3 = CAb2System.StrToVal( a[ 1 ] );
-					CPlaySound.Get().StopSe( r3 );
+					CPlaySound.Get().StopSe( CAb2System.StrToVal( a[ 1 ] ) );
 					break;
 				default:
 					CPlaySound.Get().PlaySe( CAb2System.StrToVal( a[ 0 ] ) );
@@ -1128,15 +1044,12 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	protected virtual void PlayBgm( string str )
 	{
-		if( (str.Equals( string.Empty ) != true) ) {
-			char[] c = new char[ 1 ];
-			c[ 0 ] = '=';
-			string[] a = str.Split( c );
-			if( a[ 0 ].Equals( string.Empty ) != true ) {
+		if( !str.Equals( string.Empty ) ) {
+			string[] a = str.Split( '=' );
+			if( !a[ 0 ].Equals( string.Empty ) ) {
 				// "s=N" fades the music out with N, otherwise the number is played as music.
 				if( a[ 0 ][ 0 ] == 's' ) {
-					int n = CAb2System.StrToVal( a[ 1 ] );
-					CPlaySound.Get().FadeoutBgm( n );
+					CPlaySound.Get().FadeoutBgm( CAb2System.StrToVal( a[ 1 ] ) );
 				} else {
 					CPlaySound.Get().PlayBgmWait( CAb2System.StrToVal( a[ 0 ] ) );
 				}
@@ -1207,10 +1120,9 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	protected void WaitExec()
 	{
-		BitFlag m = m_state;
-		if( m.Get( 3 ) == true ) {
+		if( m_state.Get( 3 ) ) {
 			if( m_wait_second < CAb2System.GetTimer().Time ) {
-				m.Off( 3 );
+				m_state.Off( 3 );
 			}
 		}
 	}
@@ -1279,10 +1191,9 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	protected bool IsClickWaitIconDrawState()
 	{
-		bool r = true;
 		foreach( var item in l_anim ) {
-			if ( item.m_state.Get( 20 ) == r ) {
-				return item.m_state.Get( 21 );
+			if ( item.m_state.Get( (int)SD_STATE.CLICK_WAIT ) ) {
+				return item.m_state.Get( (int)SD_STATE.DRAW_ON );
 			}
 		}
 		return false;
@@ -1295,12 +1206,10 @@ public abstract partial class ScriptPlayer : IDisposable
 	protected int SearchEventCommand( int s )
 	{
 		int n = s;
-		int sline_num = m_line_num;
-		var dataset = a_line;
 		// Returns s itself when no event command (45) follows, so the caller cannot tell "found at
 		// s" from "not found".
-		for( int i = s; i < sline_num; i++ ) {
-			if( dataset[ i ].m_cmd == 45 ) {
+		for( int i = s; i < m_line_num; i++ ) {
+			if( a_line[ i ].m_cmd == 45 ) {
 				n = i;
 				break;
 			}
@@ -1320,7 +1229,7 @@ public abstract partial class ScriptPlayer : IDisposable
 			//middle visible character
 			*x = 400 - (w>>1);
 			break;
-		case SD_STATE.POS_NUM:
+		case SD_STATE.C:
 			//right visible character
 			*x = DRAW_R - (w>>1);
 			break;
@@ -1349,9 +1258,8 @@ public abstract partial class ScriptPlayer : IDisposable
 	/**********/
 	protected ScriptDraw GetSDFlag( SD_STATE s )
 	{
-		bool r = true;
 		foreach( var a in l_draw ) {
-			if( a.m_state.Get( (int)s ) == r ) {
+			if( a.m_state.Get( (int)s ) ) {
 			    return a;
 			}
 		}
