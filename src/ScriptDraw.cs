@@ -118,8 +118,7 @@ namespace ab2 {
 		}
 		
 		protected static float Squr(float per,float src) {
-			float work = (float)(per * per);
-			return (work * src);
+			return per * per * src;
 		}
 		
 		protected static float Root(float per,float src) {
@@ -144,7 +143,7 @@ namespace ab2 {
 			m_state = new BitFlag();
 			// Bit 21 gates drawing, 22 moving, 23 jumping, 24 scaling, 25 scrolling and 26
 			// quaking.
-			m_state.On(21);	//draw
+			m_state.On((int)SD_STATE.DRAW_ON);	//draw
 			m_start_time = 0;
 			m_prg_time = 0;
 			m_vec = 0;
@@ -216,7 +215,7 @@ namespace ab2 {
 		}
 		
 		public void Draw(int x,int y) {
-			if(m_state.Get(21)) {//描画
+			if(m_state.Get((int)SD_STATE.DRAW_ON)) {//描画
 				float off_x = 0;
 				float off_y = 0;
 				// The offset keeps the scaled image centred on its unscaled box; at scale 0.5 and
@@ -228,7 +227,7 @@ namespace ab2 {
 					off_y = (float)((p_texture.Height - height) * 0.5);
 				}
 				
-				if(m_state.Get(25)) {//画像スクロールの有無
+				if(m_state.Get((int)SD_STATE.SCROLL)) {//画像スクロールの有無
 					this.DrawScroll((int)off_x + x,(int)off_y + y);
 				} else {
 					DrawTask.Draw(p_texture,(int)(m_offset_x + m_x + off_x) + x,(int)(m_offset_y + m_y + off_y) + y,null,0,m_scale_offset + m_scale,0,0,m_prio,m_alpha);
@@ -281,11 +280,11 @@ namespace ab2 {
 			m_move_time_s = CAb2System.GetTimer().Time;
 			m_move_time = t;
 			m_time_offset = 0;
-			m_state.On(22);	//move
+			m_state.On((int)SD_STATE.MOVE);	//move
 		}
 
 		public void MoveExec() {
-			if(m_state.Get(22)){//move
+			if(m_state.Get((int)SD_STATE.MOVE)){//move
 				int work_time = CAb2System.GetTimer().Time - m_move_time_s + m_time_offset;
 				int time = m_move_time;
 				if(work_time >= time) {
@@ -296,7 +295,7 @@ namespace ab2 {
 					m_offset_x = 0;
 					m_offset_y = 0;
 					
-					m_state.Off(22);
+					m_state.Off((int)SD_STATE.MOVE);
 				} else {
 					float per = (float)work_time / (float)time;
 					m_offset_x = a_t_pattern[m_trans_func_x](per,(float)m_move_x);
@@ -310,7 +309,7 @@ namespace ab2 {
 		}
 		
 		public float GetMovePercent() {
-			if(!m_state.Get(22)) {
+			if(!m_state.Get((int)SD_STATE.MOVE)) {
 				return 0;
 			}
 			
@@ -320,7 +319,7 @@ namespace ab2 {
 		}
 		
 		public void SetExecPercent(float per) {
-			if(m_state.Get(22)) { //move
+			if(m_state.Get((int)SD_STATE.MOVE)) { //move
 				// Fast-forwards the move to the given fraction while every other effect is forced
 				// to its end.
 				m_time_offset = (int)(m_move_time * per);
@@ -335,15 +334,15 @@ namespace ab2 {
 			m_jump_height = h;
 			m_jump_s_time = CAb2System.GetTimer().Time;
 			m_jump_time = t;
-			m_state.On(23);
+			m_state.On((int)SD_STATE.JUMP);
 		}
 		
 		public void JumpExec() {
-			if(m_state.Get(23)){ //jump
+			if(m_state.Get((int)SD_STATE.JUMP)){ //jump
 				int work_time = CAb2System.GetTimer().Time - m_jump_s_time;
 				int time = m_jump_time;
 				if(work_time >= time) {
-					m_state.Off(23);
+					m_state.Off((int)SD_STATE.JUMP);
 					m_offset_y = 0;
 				} else {
 					// Maps progress 0..1 onto table index 0..255; the offset is negated so a
@@ -365,18 +364,18 @@ namespace ab2 {
 			m_scale_changed = (float)(s/100.0f) - m_scale;
 			m_scale_s_time = CAb2System.GetTimer().Time;
 			m_scale_time = t;
-			m_state.On(24);
+			m_state.On((int)SD_STATE.SCALE);
 		}
 		
 		public void ScaleExec() {
-			if(m_state.Get(24)){ //scale
+			if(m_state.Get((int)SD_STATE.SCALE)){ //scale
 				int work_time = CAb2System.GetTimer().Time - m_scale_s_time;
 				int time = m_scale_time;
 				if(work_time >= time) {
 					m_scale += m_scale_changed;
-					m_state.Off(24);
+					m_state.Off((int)SD_STATE.SCALE);
 				} else {
-					float work_scale = m_scale_changed * (float)(float)((float)work_time / (float)time);
+					float work_scale = m_scale_changed * ((float)work_time / (float)time);
 					// Added, not assigned, because Draw clears the offset after each frame.
 					m_scale_offset += work_scale;
 				}
@@ -394,15 +393,15 @@ namespace ab2 {
 			m_quake_yc = ycnt;
 			m_quake_time = time;
 			m_quake_t_s = CAb2System.GetTimer().Time;
-			m_state.On(26);
+			m_state.On((int)SD_STATE.QUAKE);
 		}
 		
 		public void QuakeExec() {
-			if(m_state.Get(26)){
+			if(m_state.Get((int)SD_STATE.QUAKE)){
 				// A time of zero or less never expires, so that quake runs until QuakeEnd or
 				// another flag change.
 				if(m_quake_time > 0 && m_quake_time < (CAb2System.GetTimer().Time - m_quake_t_s)) {
-					m_state.Off(26);
+					m_state.Off((int)SD_STATE.QUAKE);
 					m_offset_x = 0;
 					m_offset_y = 0;
 					return;
@@ -454,7 +453,7 @@ namespace ab2 {
 		}
 		
 		public void SetScroll(int s) {
-			m_state.On(25);
+			m_state.On((int)SD_STATE.SCROLL);
 			m_scroll = s;
 			m_scroll_time = CAb2System.GetTimer().Time;
 			// Milliseconds for one full loop of the image; a speed of 0 divides by zero.
@@ -496,7 +495,7 @@ namespace ab2 {
 		}
 		
 		public bool IsMove() {
-			return m_state.Get(22);
+			return m_state.Get((int)SD_STATE.MOVE);
 		}
 		
 		public void SetId(int id) {
