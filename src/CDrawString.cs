@@ -107,7 +107,7 @@ namespace ab2
       this.m_r=0xff;
       this.m_g=0xff;
       this.m_b=0xff;
-      this.m_font.SetColor((int)this.m_r,(int)this.m_g,(int)this.m_b);
+      this.m_font.SetColor(this.m_r,this.m_g,this.m_b);
     }
     /// <summary>
     /// フォント変更（列挙型）
@@ -175,7 +175,7 @@ namespace ab2
       this.m_r=r;
       this.m_g=g;
       this.m_b=b;
-      this.m_font.SetColor((int)r,(int)g,(int)b);
+      this.m_font.SetColor(r,g,b);
     }
     /// <summary>
     /// GetFontColor
@@ -215,7 +215,6 @@ namespace ab2
     /// <param name="str">描画する文章</param>
     public void DrawString(bool line,bool shadow,string str)
     {
-      bool b_true=true;
       if (shadow)
       {
         // The shadow is drawn first in black, offset 2 pixels down and right, so the main text is
@@ -228,7 +227,7 @@ namespace ab2
         this.m_screen.Blt(this.m_tex, this.m_x+2, this.m_y+2);
       }
       this.DrawString(str);
-      if(line==b_true)
+      if(line)
       {
         // A new line moves down by the font size, so lines are spaced by their point size.
         this.m_y=this.m_size+this.m_y;
@@ -249,9 +248,8 @@ namespace ab2
     /// <param name="str">描画する文章</param>
     public void DrawString(bool line,string str)
     {
-      bool b_true=true;
       DrawString(str);
-      if(line==b_true)
+      if(line)
       {
         this.m_y=this.m_size+this.m_y;
       }
@@ -284,9 +282,8 @@ namespace ab2
     /// <param name="ptr">仮引数群</param>
     public void DrawString(bool b,string format, params object[] ptr)
     {
-      bool b_true=true;
       this.DrawString(this.m_x,this.m_y,this.m_style,format,ptr);
-      if(b==b_true)
+      if(b)
       {
         this.m_y=this.m_size+this.m_y;
       }
@@ -326,9 +323,8 @@ namespace ab2
     }
     public bool SurfaceDraw(Yanesdk.Draw.Surface face,string str)
     {
-      bool b_true=true;
       // Returns false and draws nothing for a null or empty string.
-      if (!(str == null || str.Equals(String.Empty)==b_true))
+      if (!(str == null || str.Equals(String.Empty)))
       {
         this.m_font.DrawBlendedUnicode(face,str);
         return true;
@@ -338,13 +334,11 @@ namespace ab2
     }
     public static void MakeStringTexture (Yanesdk.Draw.GlTexture tex,string str)
     {
-      bool b_true=true;
       Yanesdk.Draw.Surface mFace=new Yanesdk.Draw.Surface();
-      CDrawString mCds=m_ds;
       // A null or empty string still gives a texture, made from the blank surface.
-      if (!(str == null || str.Equals(String.Empty)==b_true))
+      if (!(str == null || str.Equals(String.Empty)))
       {
-        mCds.m_font.DrawBlendedUnicode(mFace,str);
+        m_ds.m_font.DrawBlendedUnicode(mFace,str);
       }
     	// The texture is set from the surface before the surface is released and disposed.
     	tex.SetSurface(mFace);
@@ -359,12 +353,10 @@ namespace ab2
     /// </summary>
     public static void MakeStringTexCloudy(Yanesdk.Draw.GlTexture t, string s, uint c, int l)
     {
-      bool b_true=true;
       Yanesdk.Draw.Surface mFace=new Yanesdk.Draw.Surface();
-      CDrawString mCds=m_ds;
-      if (!(s == null || s.Equals(String.Empty)==b_true))
+      if (!(s == null || s.Equals(String.Empty)))
       {
-        mCds.m_font.DrawBlendedUnicode(mFace,s);
+        m_ds.m_font.DrawBlendedUnicode(mFace,s);
       }
       SurfaceDrawCloudy(mFace,s,c,l);
     
@@ -420,7 +412,6 @@ namespace ab2
     }
     public void DrawDigit(int dig,int x, int y, int a, Yanesdk.Draw.Size s)
     {
-      bool b_true=true;
     	float base_rate;
 
     	int drw_c=0;
@@ -440,7 +431,7 @@ namespace ab2
     	  mRect.SetRect(0.0F,0.0F,base_rate,m_digit_l.Height);
     	  if (a<255)
     	  {
-    	    this.m_screen.SetColor(255,255,255,(int)a);
+    	    this.m_screen.SetColor(255,255,255,a);
     	    this.m_screen.Blt(this.m_digit_l,x,y,mRect,s);
     	    this.m_screen.SetColor(255,255,255,255);
     	  }else{
@@ -466,7 +457,7 @@ namespace ab2
       	  mRect.SetRect(temp,0.0F,temp+base_rate,m_digit_l.Height);
       	  if (a<255)
       	  {
-      	    this.m_screen.SetColor(255,255,255,(int)a);
+      	    this.m_screen.SetColor(255,255,255,a);
       	    this.m_screen.Blt(this.m_digit_l,x-(int)s.Cx*drw_c,y,mRect,s);
       	    this.m_screen.SetColor(255,255,255,255);
       	  }else{
@@ -477,9 +468,9 @@ namespace ab2
         }
         // The sign goes one more cell to the left; minus wins over plus, and plus is drawn only
         // for positive numbers when requested.
-        if (b_min==b_true || this.b_plus)
+        if (b_min || this.b_plus)
         {
-          if (b_min==b_true)
+          if (b_min)
           {
             mRect.SetRect(base_rate*10.0F,0.0F,
               base_rate*11.0F,m_digit_l.Height);
@@ -489,7 +480,7 @@ namespace ab2
           }
           if (a<255)
           {
-      	    this.m_screen.SetColor(255,255,255,(int)a);
+      	    this.m_screen.SetColor(255,255,255,a);
       	    this.m_screen.Blt(this.m_digit_l,x-(int)s.Cx*drw_c,y,mRect,s);
       	    this.m_screen.SetColor(255,255,255,255);
       	  }else{
@@ -502,7 +493,6 @@ namespace ab2
     }
     public void DrawDigit(int dig,int x, int y, int a, float s,Yanesdk.Draw.GlTexture t)
     {
-      bool b_true=true;
     	float base_rate;
     	base_rate=t.Width/((float)DIG_NUM);
 
@@ -514,8 +504,8 @@ namespace ab2
 
       // The offsets keep the scaled glyph centred on its unscaled place; for a 20 px cell at scale
       // 2 left is (40-20)/2 = 10.
-      left=((float)(base_rate*((float)s)-base_rate)*0.5f);
-      top=((float)((float)t.Height*((float)s)-t.Height)*0.5f);
+      left=(base_rate*s-base_rate)*0.5f;
+      top=(t.Height*s-t.Height)*0.5f;
 
     	int w,u;
     	float temp;
@@ -526,11 +516,11 @@ namespace ab2
     	  mRect.SetRect(0.0F,0.0F,base_rate,t.Height);
     	  if (a<255)
     	  {
-    	    this.m_screen.SetColor(255,255,255,(int)a);
-    	    this.m_screen.BltRotate(t,(int)(float)((float)x-left),(int)(float)((float)y-top),mRect,0,s,0,0);
+    	    this.m_screen.SetColor(255,255,255,a);
+    	    this.m_screen.BltRotate(t,(int)(x-left),(int)(y-top),mRect,0,s,0,0);
     	    this.m_screen.SetColor(255,255,255,255);
     	  }else{
-    	    this.m_screen.BltRotate(t,(int)(float)((float)x-left),(int)(float)((float)y-top),mRect,0,s,0,0);
+    	    this.m_screen.BltRotate(t,(int)(x-left),(int)(y-top),mRect,0,s,0,0);
     	  }
     	}else{
         if (dig<0)
@@ -549,19 +539,19 @@ namespace ab2
       	  mRect.SetRect(temp,0.0F,temp+base_rate,t.Height);
       	  if (a<255)
       	  {
-      	    this.m_screen.SetColor(255,255,255,(int)a);
+      	    this.m_screen.SetColor(255,255,255,a);
       	    // The step between digits is the scaled cell width, so they sit side by side.
-      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(y-top),mRect,0,s,0,0);
       	    this.m_screen.SetColor(255,255,255,255);
       	  }else{
-        	  this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+        	  this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(y-top),mRect,0,s,0,0);
         	}
       	  drw_c+=1;
       	  w=u;
         }
-        if (b_min==b_true || this.b_plus)
+        if (b_min || this.b_plus)
         {
-          if (b_min==b_true)
+          if (b_min)
           {
             mRect.SetRect(10.0F*base_rate,0.0F,
               11.0F*base_rate,t.Height);
@@ -571,11 +561,11 @@ namespace ab2
           }
       	  if (a<255)
       	  {
-      	    this.m_screen.SetColor(255,255,255,(int)a);
-      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+      	    this.m_screen.SetColor(255,255,255,a);
+      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(y-top),mRect,0,s,0,0);
       	    this.m_screen.SetColor(255,255,255,255);
       	  }else{
-      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(float)((float)y-top),mRect,0,s,0,0);
+      	    this.m_screen.BltRotate(t,(int)(x-(int)(base_rate*s)*drw_c),(int)(y-top),mRect,0,s,0,0);
       	  }
         }
       	this.b_plus=false;
@@ -600,8 +590,8 @@ namespace ab2
 
       Yanesdk.Draw.Rect mRect=new Yanesdk.Draw.Rect();
 
-      float left=((float)(base_rate*((float)s)-base_rate)*0.5f);
-      float top=((float)((float)t.Height*((float)s)-t.Height)*0.5f);
+      float left=(base_rate*s-base_rate)*0.5f;
+      float top=(t.Height*s-t.Height)*0.5f;
     	// Only 45 (minus) and 47 (slash) pick a cell here; any other code leaves the rectangle as
     	// new.
     	switch (c)
@@ -617,11 +607,11 @@ namespace ab2
     	}
   	  if (a<255)
   	  {
-  	    this.m_screen.SetColor(255,255,255,(int)a);
-  	    this.m_screen.BltRotate(t,(int)(float)((float)x-left),(int)(float)((float)y-top),mRect,0,s,0,0);
+  	    this.m_screen.SetColor(255,255,255,a);
+  	    this.m_screen.BltRotate(t,(int)(x-left),(int)(y-top),mRect,0,s,0,0);
   	    this.m_screen.SetColor(255,255,255,255);
   	  }else{
-  	    this.m_screen.BltRotate(t,(int)(float)((float)x-left),(int)(float)((float)y-top),mRect,0,s,0,0);
+  	    this.m_screen.BltRotate(t,(int)(x-left),(int)(y-top),mRect,0,s,0,0);
   	  }
     }
     public void DrawCode(short c,int x, int y, int a, Yanesdk.Draw.Size s)
@@ -649,7 +639,7 @@ namespace ab2
     	}
   	  if (a<255)
   	  {
-  	    this.m_screen.SetColor(255,255,255,(int)a);
+  	    this.m_screen.SetColor(255,255,255,a);
   	    this.m_screen.Blt(this.m_digit_l,x,y,mRect,s);
   	    this.m_screen.SetColor(255,255,255,255);
   	  }else{
