@@ -52,24 +52,17 @@ namespace ab2
 			m_back_tex = new GlTexture();
 			m_mes_tex = new GlTexture();
 
-			Surface s = new Surface();
-			m_face = s;
-			s.CreateDIB(800, 600, true);
+			m_face = new Surface();
+			m_face.CreateDIB(800, 600, true);
 
 			// The loop steps 4 bytes per pixel, so ResourceSize is read as a byte count. Every
 			// pixel becomes 0x80000000, with alpha in the top byte as in ClickableMapBase.
-			uint* dots = (uint *)s.Pixels;
+			uint* dots = (uint *)m_face.Pixels;
 			
-			int t = 0;
-			if(0 < s.ResourceSize)
+			for(int t = 0; t < m_face.ResourceSize; t += 4)
 			{
-				do
-				{
-					*dots = 0x80000000;
-					dots ++;
-					t += 4;
-				}
-				while(t < s.ResourceSize);
+				*dots = 0x80000000;
+				dots ++;
 			}
 
 			//  Face -> Texture
@@ -79,15 +72,11 @@ namespace ab2
 			
 			//  $B%m%0DI25MQ(B
 			a_log = new _logstr_[LOG_BUFF];
-			int n = 0;
-		
 			// Every slot gets an object up front, so SetMessage can read the fields of any entry.
-			do
+			for(int n = 0; n < LOG_BUFF; n++)
 			{
 				a_log[n] = new _logstr_();
-				n = (n + 1);
 			}
-			while(n < LOG_BUFF);
 			
 			m_count = 0;
 			m_top = 0;
@@ -101,9 +90,8 @@ namespace ab2
 			m_b = 255;
 			
 			//  $B%9%/%m!<%k%P!<@8@.(B
-			ScrollBar sc = new ScrollBar();
-			m_scrbar = sc;
-			sc.SetWheelValue(1);
+			m_scrbar = new ScrollBar();
+			m_scrbar.SetWheelValue(1);
 			CAb2System.ScreenClose();
 		}
 
@@ -114,45 +102,13 @@ namespace ab2
 			m_back_tex.Release();
 			m_mes_tex.Release();
 		
-			System.IDisposable idf = (System.IDisposable)m_face;
-			if (idf != null)
-			{
-				idf.Dispose();
-			}
-		
-			System.IDisposable idb = (System.IDisposable)m_back_tex;
-			if (idb != null)
-			{
-				idb.Dispose();
-			}
-		
-			System.IDisposable idm = (System.IDisposable)m_mes_tex;
-			if (idm != null)
-			{
-				idm.Dispose();
-			}
-		
-			int n;
-			for(n = 0; n < LOG_BUFF; n++)
-			{
-			    if (a_log[n] != null)
-			    {
-			        System.IDisposable id = (object)a_log[n] as System.IDisposable;
-			        if (id != null)
-			        {
-			            id.Dispose();
-			        }
-			    }
-			}
+			m_face?.Dispose();
+			m_back_tex?.Dispose();
+			m_mes_tex?.Dispose();
 		
 			a_log = null;
 		
-			System.IDisposable ids = (System.IDisposable)m_scrbar;
-			if (ids == null)
-			{
-				return;
-			}
-			ids.Dispose();
+			m_scrbar?.Dispose();
 		}
 
 		//  $BF~NO(J
@@ -194,10 +150,9 @@ namespace ab2
 		
 		    // m_count is the next slot to write. After LOG_BUFF messages it wraps to 0 and b_loop
 		    // stays set.
-		    int cnt = m_count + 1;
-		    m_count = cnt;
+		    m_count++;
 	
-		    if (cnt >= LOG_BUFF)
+		    if (m_count >= LOG_BUFF)
 		    {
 		        m_count = 0;
 		        b_loop = true;
@@ -207,17 +162,17 @@ namespace ab2
 		//  $B<B9T(B
 		public bool Exec()
 		{
-			int ss = m_scrbar.Exec();
-			if (ss != 0)
+			int lines = m_scrbar.Exec();
+			if (lines != 0)
 			{
 				// m_index_offset is 0 at the newest line and negative when scrolled back. It is
 				// clamped to [-(entries - LOG_MAX), 0]: [-1984, 0] once the ring is full, and before
 				// that no further back than the oldest entry on the first row. The text texture is
 				// rebuilt whenever the scrollbar reports movement.
-				ss += m_index_offset;
-				m_index_offset = ss;
+				lines += m_index_offset;
+				m_index_offset = lines;
 				int entries = b_loop ? LOG_BUFF : Math.Max(m_count, LOG_MAX);
-				if (ss - LOG_MAX < -entries)
+				if (lines - LOG_MAX < -entries)
 				{
 					m_index_offset = -(entries - LOG_MAX);
 				}
@@ -242,47 +197,47 @@ namespace ab2
 		        return false;
 		    }
 
-		    int n;
+		    int total;
 		    int top;
 		    int count;
-		    int np;
+		    int shown;
 
 		    if (b_loop)
 		    {
-		        n = LOG_BUFF;
+		        total = LOG_BUFF;
 		        top = m_top;
 		        count = m_count;
-		        int nn;
+		        int first;
 		        if (top > count)
 		        {
-		            nn = top - count;
+		            first = top - count;
 		        }
 		        else
 		        {
 		            // Distance from m_count back to m_top around the ring. top 0 and count 5 give
 		            // 1995.
-		            nn = (top - count) + LOG_BUFF;
+		            first = (top - count) + LOG_BUFF;
 		        }
-		        np = LOG_MAX;
-		        m_scrbar.SetBarParam(n, nn, np);
+		        shown = LOG_MAX;
+		        m_scrbar.SetBarParam(total, first, shown);
 		    }
 		    else
 		    {
 		        count = m_count;
-		        n = count;
+		        total = count;
 		        top = m_top;
 		        // Before the ring fills, the bar covers only m_count entries and shows at most
 		        // LOG_MAX.
 		        if (count < LOG_MAX)
 		        {
-		            np = count;
+		            shown = count;
 		        }
 		        else
 		        {
-		            np = LOG_MAX;
+		            shown = LOG_MAX;
 		        }
 		        
-		        m_scrbar.SetBarParam(n, top, np);
+		        m_scrbar.SetBarParam(total, top, shown);
 		    }
 
 		    return true;
@@ -401,13 +356,11 @@ namespace ab2
 		    // left 0.
 		    for(n = 0; n < strsize; n ++)
 		    {
-				string space1 = " ";
-				string space2 = "\u3000";
-		        if (string.Compare(str, n, space1, 0, 1) == 0)
+		        if (string.Compare(str, n, " ", 0, 1) == 0)
 		        {
 		            *s = *s + (sb >> 1);
 		        }
-		        else if (string.Compare(str, n, space2, 0, 1) == 0)
+		        else if (string.Compare(str, n, "\u3000", 0, 1) == 0)
 		        {
 		                *s = *s + sb;
 		        }
