@@ -96,54 +96,53 @@ namespace ab2
 				fade = 1f;
 			}
 			// Maps fade 0..1 to an alpha offset of -255..255; for example fade 0.75 gives 127.
-			int num = (int)(fade * 510.0 - 255.0);
-			uint* ptr = (uint*)((void*)this.m_base.Pixels);
-			uint* ptr2 = (uint*)((void*)this.m_pic.Pixels);
-			bool flag = num > 0;
+			int offset = (int)(fade * 510.0 - 255.0);
+			uint* src = (uint*)this.m_base.Pixels;
+			uint* dst = (uint*)this.m_pic.Pixels;
 			int width = this.m_pic.Width;
 			int height = this.m_pic.Height;
-			int num2 = width * height;
-			if (flag)
+			int count = width * height;
+			if (offset > 0)
 			{
-				if (0 < num2)
+				if (0 < count)
 				{
-					uint num3 = (uint)num2;
+					uint rest = (uint)count;
 					do
 					{
 						// Reads the alpha byte, the 4th byte of each 32-bit pixel, from the base
 						// surface.
-						int num4 = *((byte*)ptr + 3);
-						num4 += num;
-						if (num4 > 255)
+						int alpha = *((byte*)src + 3);
+						alpha += offset;
+						if (alpha > 255)
 						{
-							num4 = 255;
+							alpha = 255;
 						}
-						*ptr2 = ((*ptr2 & 16777215u) | (uint)((uint)num4 << 24));
-						ptr++;
-						ptr2++;
-						num3 -= 1u;
+						*dst = ((*dst & 16777215u) | ((uint)alpha << 24));
+						src++;
+						dst++;
+						rest -= 1u;
 					}
-					while (num3 > 0u);
+					while (rest > 0u);
 					return;
 				}
 			}
-			else if (0 < num2)
+			else if (0 < count)
 			{
-				uint num5 = (uint)num2;
+				uint rest = (uint)count;
 				do
 				{
-					int num6 = *((byte*)ptr + 3);
-					num6 += num;
-					if (num6 < 0)
+					int alpha = *((byte*)src + 3);
+					alpha += offset;
+					if (alpha < 0)
 					{
-						num6 = 0;
+						alpha = 0;
 					}
-					*ptr2 = ((*ptr2 & 16777215u) | (uint)((uint)num6 << 24));
-					ptr++;
-					ptr2++;
-					num5 -= 1u;
+					*dst = ((*dst & 16777215u) | ((uint)alpha << 24));
+					src++;
+					dst++;
+					rest -= 1u;
 				}
-				while (num5 > 0u);
+				while (rest > 0u);
 			}
 		}
 
@@ -162,28 +161,28 @@ namespace ab2
 			// Threshold across the rule range widened by vague. For example, with vague 64 and
 			// fade 0.5 the threshold is 160; levels up to 96 get alpha 0, levels above 224 get
 			// 255, and levels in between ramp up.
-			float num = (float)((vague + ALPHA_LV) * (double)fade);
+			float threshold = (float)((vague + ALPHA_LV) * (double)fade);
 			int width = this.m_pic.Width;
 			int height = this.m_pic.Height;
-			uint* ptr = (uint*)((void*)this.m_pic.Pixels);
+			uint* dst = (uint*)this.m_pic.Pixels;
 			// vague 0 makes the ramp factor 0, so this becomes a hard cut between alpha 0 and 255.
-			float num2 = (vague != 0) ? (float)(1.0 / vague) : 0f;
-			float num3 = (float)vague;
-			double low = (double)num - (double)num3;
+			float ramp = (vague != 0) ? (float)(1.0 / vague) : 0f;
+			float fvague = (float)vague;
+			double low = (double)threshold - (double)fvague;
 			for (int i = 0; i < ALPHA_LV; i++)
 			{
-				float num4 = (float)i;
-				if (num4 <= low)
+				float level = (float)i;
+				if (level <= low)
 				{
 					this.a_pallet[i] = 0u;
 				}
-				else if (num4 > (double)num3 + (double)num)
+				else if (level > (double)fvague + (double)threshold)
 				{
 					this.a_pallet[i] = 255u;
 				}
 				else
 				{
-					this.a_pallet[i] = (uint)((double)(float)((float)((double)num4 - (double)num + num3) * 255.0) * (double)num2);
+					this.a_pallet[i] = (uint)((double)(float)((float)((double)level - (double)threshold + fvague) * 255.0) * (double)ramp);
 					if (this.a_pallet[i] > 255u)
 					{
 						this.a_pallet[i] = 255u;
@@ -193,17 +192,11 @@ namespace ab2
 				// into a pixel.
 				this.a_pallet[i] <<= 24;
 			}
-			int num6 = width * height;
-			int j = 0;
-			if (0 < num6)
+			int count = width * height;
+			for (int j = 0; j < count; j++)
 			{
-				do
-				{
-					*ptr = this.a_pallet[this.a_rule[j]] | (*ptr & 16777215u);
-					ptr++;
-					j++;
-				}
-				while (j < num6);
+				*dst = this.a_pallet[this.a_rule[j]] | (*dst & 16777215u);
+				dst++;
 			}
 		}
 

@@ -51,29 +51,29 @@ namespace ab2
 			{
 				return 0;
 			}
-			float num = (CAb2System.GetTimer().Time - m_start_time) / (float)m_prg_time;
+			float per = (CAb2System.GetTimer().Time - m_start_time) / (float)m_prg_time;
 			// The transition keeps running a little past its end (up to 110%) so the final state
 			// is drawn at least once before teardown.
-			if (num > 1.1f)
+			if (per > 1.1f)
 			{
 				m_pTransition.Exit();
 				m_prg_time = 0;
-				CAb2System.GetExecTask().KillTask(0);
+				CAb2System.GetExecTask().KillTask((int)TaskPrio.TRANSITION_PRIO);
 			}
 			else
 			{
-				if ((num > 1f) ? true : false)
+				if (per > 1f)
 				{
-					num = 1f;
+					per = 1f;
 				}
 				// Erase transitions run the fade backwards, so vague also moves from end to start.
 				if (b_erase)
 				{
-					num = (float)(1.0 - num);
+					per = (float)(1.0 - per);
 				}
-				float value = (float)(m_v_end - m_v_start) * num;
+				float value = (float)(m_v_end - m_v_start) * per;
 				float vague = (float)(m_v_start + value);
-				m_pTransition.CreateTransSurfaceP(num, (int)vague);
+				m_pTransition.CreateTransSurfaceP(per, (int)vague);
 				m_pTransition.Draw();
 			}
 			return 0;
@@ -92,7 +92,7 @@ namespace ab2
 			m_v_start = v_s;
 			m_v_end = v_e;
 			b_erase = false;
-			CAb2System.GetExecTask().AddTask(m_pTransition_task, 0);
+			CAb2System.GetExecTask().AddTask(m_pTransition_task, (int)TaskPrio.TRANSITION_PRIO);
 		}
 
 		public static void StartPictureAppear(string file, string rule, int time, int vague)
@@ -151,7 +151,7 @@ namespace ab2
 			m_v_start = v_s;
 			m_v_end = v_e;
 			b_erase = true;
-			CAb2System.GetExecTask().AddTask(m_pTransition_task, 0);
+			CAb2System.GetExecTask().AddTask(m_pTransition_task, (int)TaskPrio.TRANSITION_PRIO);
 			// The first frame is built and queued right away so the screen does not show a frame
 			// without the overlay before the task's first tick.
 			m_pTransition.CreateTransSurfaceP(1f, v_e);
