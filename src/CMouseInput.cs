@@ -136,19 +136,18 @@ namespace ab2
     /// </summary>
     public void Update()
     {
-      bool b_true=true;
       for(int i=0;i<3;i++)
       {
         // A press sets both the held state and a one-frame press flag; a release in the same frame
         // then clears the held state again.
-        if(this.a_dwn[i] == b_true)
+        if(this.a_dwn[i])
         {
           this.a_on[i]=true;
           this.a_prs[i]=true;
         }else{
           this.a_prs[i]=false;
         }
-        if(this.a_up[i] == b_true)
+        if(this.a_up[i])
         {
           this.a_on[i]=false;
           this.a_rls[i]=true;
@@ -160,15 +159,14 @@ namespace ab2
         this.a_dwn[i]=false;
         this.a_up[i]=false;
       }
-      int num=this.m_wheel;
       // A wheel value that no new message has set since the last Update is cleared, so each wheel
       // message is reported for one frame.
-      if (num==this.m_old_wheel)
+      if (this.m_wheel==this.m_old_wheel)
       {
         this.m_wheel=0;
         this.m_old_wheel=0;
       }else{
-        this.m_old_wheel=num;
+        this.m_old_wheel=this.m_wheel;
       }
     }
     private readonly static CMouseInput m_mouse_input=new CMouseInput();
@@ -177,17 +175,17 @@ namespace ab2
     {
       // Maps the window position back into game coordinates: subtract the centring offset, then
       // divide by the scale.
-      int num=(int)(((float)this.m_xpos - CWindowControl.Get().m_offset_x) 
+      int x=(int)(((float)this.m_xpos - CWindowControl.Get().m_offset_x) 
         / CWindowControl.Get().m_clip_rate_w);
       // While locked the mask is 0 and the result is always 0; unlocked the mask is all ones and
       // leaves the value as it is.
-      return (int)this.m_lock & num;
+      return (int)this.m_lock & x;
     }
     public int PosY()
     {
-      int num=(int)(((float)this.m_ypos - CWindowControl.Get().m_offset_y) 
+      int y=(int)(((float)this.m_ypos - CWindowControl.Get().m_offset_y) 
         / CWindowControl.Get().m_clip_rate_h);
-      return (int)this.m_lock & num;
+      return (int)this.m_lock & y;
     }
     /// <summary>
     /// マウス情報（現在位置）（ポインタ引数）
@@ -225,12 +223,12 @@ namespace ab2
     }
     public void LockOn()
     {
-      this.m_lock=(uint)0;
+      this.m_lock=0;
       this.b_lock=false;
     }
     public void LockOff()
     {
-      this.m_lock=(uint)LOCK_OFF;
+      this.m_lock=LOCK_OFF;
       this.b_lock=true;
     }
     public void PressOff(MB b)
@@ -239,17 +237,13 @@ namespace ab2
     }
     private int GetScreenPosX()
     {
-      int mXpos=this.m_xpos;
       CWindowControl cWindowControl=CWindowControl.Get();
-      int num=(int)(((float)mXpos - cWindowControl.m_offset_x) / cWindowControl.m_clip_rate_w);
-      return num;
+      return (int)(((float)this.m_xpos - cWindowControl.m_offset_x) / cWindowControl.m_clip_rate_w);
     }
     private int GetScreenPosY()
     {
-      int mYpos=this.m_ypos;
       CWindowControl cWindowControl=CWindowControl.Get();
-      int num=(int)(((float)mYpos - cWindowControl.m_offset_y) / cWindowControl.m_clip_rate_h);
-      return num;
+      return (int)(((float)this.m_ypos - cWindowControl.m_offset_y) / cWindowControl.m_clip_rate_h);
     }
   }
 }

@@ -45,11 +45,9 @@ namespace ab2
 		//  Press
 		public bool Press(PB no)
 		{
-			bool a;
 			if (CAb2System.GetActive())
 			{
-				a = IsPush((int)no) & m_lock;
-				if (a)
+				if (IsPush((int)no) & m_lock)
 				{
 					return true;
 				}
@@ -60,11 +58,9 @@ namespace ab2
 		//  On
 		public bool On(PB no)
 		{
-			bool b;
 			if (CAb2System.GetActive())
 			{
-				b = IsPress((int)no) & m_lock;
-				if (b)
+				if (IsPress((int)no) & m_lock)
 				{
 					return true;
 				}
@@ -75,11 +71,9 @@ namespace ab2
 		//  Release
 		public bool Release(PB no)
 		{
-			bool c;
 			if (CAb2System.GetActive())
 			{
-				c = IsPull((int)no) & m_lock;
-				if (c)
+				if (IsPull((int)no) & m_lock)
 				{
 					return true;
 				}
