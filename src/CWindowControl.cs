@@ -145,29 +145,29 @@ namespace ab2{
     /// <returns>メニューバー表示時はtrue</returns>
     public bool IsSysMenu()
     {
-      return (bool)this.isSysMenu;
+      return this.isSysMenu;
     }
     /// <summary>
     /// コンストラクタ直後のウィンドウサイズから，現在の画面サイズを使った比率計算
     /// </summary>
     private void SetScreenRate(int w,int h)
     {
-      float num=(float)w;
-      float num1=(float)this.m_w;
-      this.m_rate_w=num/(float)num1;
-      float num2=(float)h;
-      float num3=(float)this.m_h;
-      this.m_rate_h=num2/num3;
+      float screen_w=(float)w;
+      float base_w=(float)this.m_w;
+      this.m_rate_w=screen_w/base_w;
+      float screen_h=(float)h;
+      float base_h=(float)this.m_h;
+      this.m_rate_h=screen_h/base_h;
       this.m_offset_x=0.0F;
       this.m_offset_y=0.0F;
       // The smaller rate decides the scale and the spare space on the other axis is centred; in
       // the example the x offset is (1600-1.5*800)/2 = 200.
       if (m_rate_h < m_rate_w)
       {
-        this.m_offset_x=(num-((float)m_rate_h)*num1)*0.5F;
-      }else if ((double)m_rate_w < (double)this.m_rate_h)
+        this.m_offset_x=(screen_w-m_rate_h*base_w)*0.5F;
+      }else if (m_rate_w < this.m_rate_h)
       {
-        this.m_offset_y=(num2-((float)num3)*this.m_rate_w)*0.5F;
+        this.m_offset_y=(screen_h-base_h*this.m_rate_w)*0.5F;
       }
     }
     /// <summary>
@@ -176,29 +176,23 @@ namespace ab2{
     private void SetScreenParam(int w,int h)
     {
       this.SetScreenRate(w,h);
-      float mRateW;
-      float mRateH;
-      int mViewOffsetX=(int)this.m_offset_x;
-      CAb2System.GetScr().DrawContext.ViewOffsetX=mViewOffsetX;
-      int mViewOffsetY=(int)this.m_offset_y;
-      CAb2System.GetScr().DrawContext.ViewOffsetY=mViewOffsetY;
-      mRateW=this.m_rate_w;
-      this.m_clip_rate_w=mRateW;
-      mRateH=this.m_rate_h;
-      this.m_clip_rate_h=mRateH;
+      CAb2System.GetScr().DrawContext.ViewOffsetX=(int)this.m_offset_x;
+      CAb2System.GetScr().DrawContext.ViewOffsetY=(int)this.m_offset_y;
+      this.m_clip_rate_w=this.m_rate_w;
+      this.m_clip_rate_h=this.m_rate_h;
       // Both clip rates become the smaller rate so the view keeps its aspect ratio; the clip
       // rectangle is then 1200x900.
-      if (mRateH < mRateW)
+      if (this.m_rate_h < this.m_rate_w)
       {
-        this.m_clip_rate_w=mRateH;
-      }else if ((double)mRateW < (double)mRateH)
+        this.m_clip_rate_w=this.m_rate_h;
+      }else if (this.m_rate_w < this.m_rate_h)
       {
-        this.m_clip_rate_h=mRateW;
+        this.m_clip_rate_h=this.m_rate_w;
       }
       Yanesdk.Draw.Rect rect=
         new Yanesdk.Draw.Rect(0.0F,0.0F,
-          ((float)((float)this.m_w))*this.m_clip_rate_w,
-          ((float)((float)this.m_h))*this.m_clip_rate_h);
+          this.m_w*this.m_clip_rate_w,
+          this.m_h*this.m_clip_rate_h);
       // Clipping is enabled after the rectangle is set so nothing is drawn outside the scaled
       // view.
       CAb2System.GetScr().DrawContext.SetClipRect(ref rect);
@@ -209,9 +203,7 @@ namespace ab2{
     {
       if (a)
       {
-        try{}finally{
-          ((IDisposable)this.m_disp).Dispose();
-        }
+        this.m_disp.Dispose();
       }
     }
     public void Dispose()
