@@ -122,18 +122,13 @@ namespace ab2
 			m_fixTimer.Update();
 			m_rand = new Rand(m_fixTimer.Time);
 
-			{
-				m_mesLog = new MessageLog();
-			}
+			m_mesLog = new MessageLog();
 
+			// Two joypads, index 0 and 1; GetJoyPad does no range check.
+			a_joyPad = new JoyPadInput[(int)PB.JOYPAD_NUM];
 
-			{
-				// Two joypads, index 0 and 1, match PB.JOYPAD_NUM; GetJoyPad does no range check.
-				a_joyPad = new JoyPadInput[2];
-
-				for (int n = 0; n < 2; n++)
-					a_joyPad[n] = new JoyPadInput(n);
-			}
+			for (int n = 0; n < (int)PB.JOYPAD_NUM; n++)
+				a_joyPad[n] = new JoyPadInput(n);
 
 			b_active = true;
 		}
@@ -194,7 +189,7 @@ namespace ab2
 		{
 			// When updating is off, the screen is still unselected so the selection made in
 			// ScreenOpen is always undone.
-			if (m_update == true)
+			if (m_update)
 			{
 				m_window.Screen.Update();	//スクリーン更新
 			}
@@ -228,7 +223,7 @@ namespace ab2
 		//FPS描画
 		static public void FpsDraw()
 		{
-			if (m_update == true)
+			if (m_update)
 			{
 				m_fpsLayer.OnDraw(m_window.Screen, 0, 5);
 			}
@@ -248,32 +243,31 @@ namespace ab2
 		/// </summary>
 		static public int StrToVal(string str)
 		{
-			int bStr = 0, i = 0;
-			bool bMins = false;
+			int val = 0, i = 0;
+			bool minus = false;
 
 			// An empty trim set removes leading whitespace.
 			str = str.TrimStart(new char[0]);
 
-			i = 0;
 			if (str[0] == '-')
 			{
-				bMins = true;
+				minus = true;
 				i = 1;
 			}
 
-			for (bStr = 0; i < str.Length; i++)
+			for (; i < str.Length; i++)
 			{
 				if (('0' <= str[i]) && (str[i] <= '9'))
 				{
 					// No overflow check, so long digit runs wrap around.
-					bStr = bStr * 10 + (str[i]) - '0';
+					val = val * 10 + (str[i]) - '0';
 				}
 			}
 
-			if (bMins == true)
-				bStr = -bStr;
+			if (minus)
+				val = -val;
 
-			return bStr;
+			return val;
 		}
 
 		static public void* GetHwnd()
