@@ -208,61 +208,41 @@ namespace ab2
 
             for (i = 0; i < 6; i++)
             {
-                AnimInfo info;
-                AnimControl tmp;
+                AnimControl control = this.a_param[i];
+                AnimInfo info = control.info;
                 
-                time = CAb2System.GetTimer().Time - this.a_param[i].info.time;
-                if (time > this.a_param[i].a_pf[this.a_param[i].info.count].time)
+                time = CAb2System.GetTimer().Time - info.time;
+                if (time > control.a_pf[info.count].time)
                 {
-                    this.a_param[i].info.time = CAb2System.GetTimer().Time;
-                    tmp = a_param[i];
-                    info = tmp.info;
-                    info.time = tmp.a_pf[info.count].time - time + info.time;
+                    info.time = CAb2System.GetTimer().Time;
+                    info.time = control.a_pf[info.count].time - time + info.time;
 
-                    info = this.a_param[i].info;
                     info.p_count = info.count;
-                    info = this.a_param[i].info;
                     info.count++;
-                    info = this.a_param[i].info;
                     info.p_param = info.n_param;
 
-					info = this.a_param[i].info;
 					if (info.count >= info.num)
 					{
 						info.count = info.rewind;
 					}
 
-                    tmp = a_param[i];
                     // Keys with a duration of zero or less are stepped over at once; a track whose
                     // keys all have such durations would loop here forever.
-                    if(tmp.a_pf[tmp.info.count].time <= 0)
+                    while (control.a_pf[info.count].time <= 0)
                     {
-                        do
-                        {
-                            info = a_param[i].info;
-                            info.p_count = info.count;
-                            info = a_param[i].info;
-                            int tmpInt = info.count;
-                            int tmp2   = info.count;
-                            info.count = tmpInt + 1;
-                            tmp = a_param[i];
-                            tmp.info.p_param = tmp.a_pf[tmp2].param;
+                        info.p_count = info.count;
+                        info.count++;
+                        info.p_param = control.a_pf[info.p_count].param;
 
-                            info = a_param[i].info;
-                            if (info.count >= info.num)
-                            {
-                                info.count = info.rewind;
-                            }
-                            tmp = a_param[i];
-                        }while( tmp.a_pf[tmp.info.count].time <= 0);
+                        if (info.count >= info.num)
+                        {
+                            info.count = info.rewind;
+                        }
                     }
                 }
 
-                tmp = a_param[i];
-                info = tmp.info;
-                AnimParamF[] pf = tmp.a_pf;
-                AnimParamF pafm;
-                pafm = pf[info.count];
+                AnimParamF[] pf = control.a_pf;
+                AnimParamF pafm = pf[info.count];
 
                 // Type 0 holds the key value. Other types ease from the previous key value tf
                 // toward this key by the fraction of the key's duration elapsed: 1 linear, 2
