@@ -57,7 +57,7 @@ namespace ab2
             this.bx = 0;
             this.by = 0;
             this.b_pause = pause;
-            if( pause == true)
+            if( pause )
             {
                 this.m_pause_time = CAb2System.GetTimer().Time;
             }
@@ -144,30 +144,29 @@ namespace ab2
                         this.a_param[j].a_pf[k] = new AnimParamF();
 
                         this.a_param[j].a_pf[k].param = *(float*)(pInt++);
-                        this.a_param[j].a_pf[k].time = (int)*(pInt++);
-                        this.a_param[j].a_pf[k].type = (int)*(pInt++);
+                        this.a_param[j].a_pf[k].time = *(pInt++);
+                        this.a_param[j].a_pf[k].type = *(pInt++);
                     }
 
-                    AnimControl tmp = a_param[j];
                     // Seeds both current and previous values with the first key so the first
                     // interpolation starts from it; a track with num of 0 would throw here.
-                    tmp.info.n_param = a_param[j].a_pf[0].param;
-                    tmp.info.p_param = a_param[j].info.n_param;
+                    a_param[j].info.n_param = a_param[j].a_pf[0].param;
+                    a_param[j].info.p_param = a_param[j].info.n_param;
                 }
                 
             }
             // Exec returns at once while paused, so pause is lifted for one step to compute
             // initial values, then restored.
-            bool b_tmp = this.b_pause;
+            bool b_was_paused = this.b_pause;
             this.b_pause = false;
             this.Exec();
-            this.b_pause = b_tmp;
+            this.b_pause = b_was_paused;
             this.m_no = no;
             this.m_scroll = 0;
         }
         public bool Exec()
         {
-            if (b_pause == true)
+            if (b_pause)
             {
                 return true;
             }
@@ -271,8 +270,7 @@ namespace ab2
                             a_param[i].info.n_param = work * wf + tf;
                             break;
                         case 2:	// 等加速
-                            float w = work;
-                            a_param[i].info.n_param = w * w * wf + tf;
+                            a_param[i].info.n_param = work * work * wf + tf;
                             break;
                         case 3:
                             float ww = (float)Math.Sqrt(work);
@@ -324,10 +322,10 @@ namespace ab2
             {
                 Size size;
                 Rect r;
-                float x = (float)p_tex.Width * v.rate;
-                float y = a_param[4].info.n_param * v.rate;
-                float Cy = (float)p_tex.Height * y;
-                size = new Size(x, Cy);
+                float Cx = p_tex.Width * v.rate;
+                float rate_y = a_param[4].info.n_param * v.rate;
+                float Cy = p_tex.Height * rate_y;
+                size = new Size(Cx, Cy);
 
                 if (m_scroll == 0)
                 {
@@ -351,10 +349,10 @@ namespace ab2
 
                     // Scroll speed is pixels per second: a speed of 50 after 3000 ms gives 150,
                     // wrapped to the texture width; negative speeds wrap up from the right edge.
-                    x_pos = (int)((float)((float)m_scroll/1000) * (float)time) % (int)(float)p_tex.Width;
+                    x_pos = (int)((float)m_scroll/1000 * (float)time) % (int)p_tex.Width;
                     if (x_pos < 0)
                     {
-                        x_pos = (int)(float)p_tex.Width + x_pos;
+                        x_pos = (int)p_tex.Width + x_pos;
                     }
                     r = a_rect[s_if_rect.count].rect;
                     float lx = x_pos;
@@ -363,7 +361,7 @@ namespace ab2
                     // The texture is drawn in two pieces: from the scroll position to the right
                     // edge, then the left-hand part placed right after it, so the image wraps
                     // seamlessly.
-                    size.Cx = (float)p_tex.Width - lx;   //X方向の表示ピクセル座標
+                    size.Cx = p_tex.Width - lx;   //X方向の表示ピクセル座標
 
 
                     AnimControl[] param = a_param;
@@ -372,7 +370,7 @@ namespace ab2
                     int off = (int)(Cy * 0.5);
 
                     DrawTask.Draw(p_tex,
-                                (int)param[0].info.n_param + (int)rect.ofsx + value.x + v.x,
+                                (int)param[0].info.n_param + rect.ofsx + value.x + v.x,
                                 (int)param[1].info.n_param + rect.ofsy + value.y + v.y - off,
                                 r,
                                  size,
@@ -384,13 +382,9 @@ namespace ab2
 
                     Rect rr = new Rect(0.0f, r.Top, r.Left, r.Bottom );
                     Size s = new Size( (float)x_pos, size.Cy);
-                    
-                    param = a_param;
-                    value = s_value;
-                    rect = a_rect[s_if_rect.count];
 
                     DrawTask.Draw(p_tex,
-                                (int)param[0].info.n_param + (int)size.Cx + (int)rect.ofsx + value.x + v.x,
+                                (int)param[0].info.n_param + (int)size.Cx + rect.ofsx + value.x + v.x,
                                 (int)param[1].info.n_param + rect.ofsy + value.y + v.y - off,
                                 rr,
                                 s,
@@ -421,7 +415,7 @@ namespace ab2
         {
             int time;
             int i;
-            if (b_pause == true)
+            if (b_pause)
             {
                 // Every start time is pushed forward by the paused duration so easing and frame
                 // timing resume where they stopped.
@@ -449,11 +443,10 @@ namespace ab2
         }
         public bool IsEnd()
         {
-            if (b_pause == true)
+            if (b_pause)
             {
                 return false;
             }
-            int time = CAb2System.GetTimer().Time;
 
             if (m_play_time > 0)
             {
@@ -474,11 +467,9 @@ namespace ab2
             {
                 return -1;
             }
-            float minus = CAb2System.GetTimer().Time - m_start_time;
+            float elapsed = CAb2System.GetTimer().Time - m_start_time;
 
-            float rate = (float)(minus / (float)m_play_time);
-
-            return rate;
+            return elapsed / (float)m_play_time;
         }
         public unsafe void GetSpotOff(int* x, int* y, DrawValue v)
         {
