@@ -106,9 +106,9 @@ namespace ab2
         }
         public void RemoveAllParts()
         {
-            foreach (AnimPart renove in l_parts)
+            foreach (AnimPart part in l_parts)
             {
-                renove.Dispose();
+                part.Dispose();
             }
             this.l_parts.Clear();
         }
@@ -135,23 +135,23 @@ namespace ab2
        
         public bool Exec()
         {
-            if (b_pause == true)
+            if (b_pause)
             {
                 return true;
             }
-            int dNum = 0;
+            int ended = 0;
             foreach (AnimPart itr in l_parts)
             {
-                if (itr.Exec() == false)
+                if (!itr.Exec())
                 {
-                    dNum++;
+                    ended++;
                     continue;
                 }
             }
 
             // Returns false only when every part has finished; with no parts, 0 equals the count,
             // so it also returns false.
-            return ((dNum != l_parts.Count) ? true : false);
+            return ended != l_parts.Count;
         }
         public void Draw()
         {
@@ -170,7 +170,7 @@ namespace ab2
         }
         public void Pause()
         {
-            if (this.b_pause == false)
+            if (!this.b_pause)
             {
                 foreach (AnimPart itr in l_parts)
                 {
@@ -182,12 +182,11 @@ namespace ab2
         public void ReWind()
         {
             // Ignored while paused.
-            if (this.b_pause == false)
+            if (!this.b_pause)
             {
                 foreach (AnimPart itr in l_parts)
                 {
-                    int num = itr.m_no;
-                    itr.SetAnim(num);
+                    itr.SetAnim(itr.m_no);
                 }
             }
         }
@@ -252,22 +251,22 @@ namespace ab2
         /// </summary>
         unsafe void SearchMotionFileNo(int* file_no, int* motion_no)
         {
-            int tmp_no = *motion_no;
+            int rest_no = *motion_no;
             int pre_motion_num;
             int file_num;
             *file_no = 0;
             foreach (AnimFileData itr in l_file)
             {
                 file_num = itr.GetNum();
-                pre_motion_num = tmp_no - file_num;
+                pre_motion_num = rest_no - file_num;
                 if (pre_motion_num < 0)
                 {
                     break;
                 }
-                tmp_no = pre_motion_num;
+                rest_no = pre_motion_num;
                 (*file_no)++;
             }
-            *motion_no = tmp_no;
+            *motion_no = rest_no;
         }
         #endregion
 
