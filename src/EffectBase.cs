@@ -25,10 +25,9 @@ namespace ab2
 		{
 			// Disposing the effect disposes m_model, so a model taken from GetModel must not be
 			// used afterwards.
-			System.IDisposable id = (System.IDisposable)m_model;
-			if (id != null)
+			if (m_model != null)
 			{
-				id.Dispose();
+				m_model.Dispose();
 			}
 		}
 
@@ -64,9 +63,9 @@ namespace ab2
 		}
 		
 		//  $B%G%9%H%i%/%?(B
-		protected virtual void Dispose(bool a)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (a)
+			if (disposing)
 			{
 				Destroy();
 			}
