@@ -67,19 +67,17 @@ namespace ab2
 			Gl.glRotatef(m_ay, 0f, 1f, 0f);
 			Gl.glRotatef(m_az, 0f, 0f, 1f);
 			Gl.glScalef(m_sx, m_sy, m_sz);
-			ModelData model = m_model;
-			int colDim = model.GetColDim();
-			if (colDim != 0 && model.GetColor() != null)
+			int colDim = m_model.GetColDim();
+			if (colDim != 0 && m_model.GetColor() != null)
 			{
 				Gl.glEnableClientState(32886u);
-				Gl.glColorPointer(colDim, 5126u, 0, (IntPtr)model.GetColor());
+				Gl.glColorPointer(colDim, 5126u, 0, (IntPtr)m_model.GetColor());
 			}
-			ModelData model2 = m_model;
-			if (model2.GetTexNum() != 0 && model2.GetTexVertex() != null)
+			if (m_model.GetTexNum() != 0 && m_model.GetTexVertex() != null)
 			{
-				model2.Bind();
+				m_model.Bind();
 				Gl.glEnableClientState(32888u);
-				Gl.glTexCoordPointer(2, 5126u, 0, (IntPtr)model2.GetTexVertex());
+				Gl.glTexCoordPointer(2, 5126u, 0, (IntPtr)m_model.GetTexVertex());
 			}
 			if (m_model.GetBlend() == Blend.ADD)
 			{
@@ -94,10 +92,9 @@ namespace ab2
 			{
 				Gl.glDisableClientState(32886u);
 			}
-			ModelData model3 = m_model;
-			if (model3.GetTexNum() != 0 && model3.GetTexVertex() != null)
+			if (m_model.GetTexNum() != 0 && m_model.GetTexVertex() != null)
 			{
-				model3.Unbind();
+				m_model.Unbind();
 				Gl.glDisableClientState(32888u);
 			}
 			// Color is reset to white and both matrices popped in reverse order, restoring the
