@@ -100,15 +100,13 @@ namespace ab2
 			}
 			FreeBuffer(a_vtx);
 			FreeBuffer(a_idx);
-			float* ptr = a_col;
-			if (ptr != null)
+			if (a_col != null)
 			{
-				FreeBuffer(ptr);
+				FreeBuffer(a_col);
 			}
-			float* ptr2 = a_tex;
-			if (ptr2 != null)
+			if (a_tex != null)
 			{
-				FreeBuffer(ptr2);
+				FreeBuffer(a_tex);
 			}
 		}
 
@@ -118,18 +116,13 @@ namespace ab2
 		public unsafe void SetVertex(float* vtx)
 		{
 			float* ptr = a_vtx;
-			int num;
-			if ((num = 0) < m_vnum)
+			for (int i = 0; i < m_vnum; i++)
 			{
-				do
-				{
-					ptr[0] = vtx[0];
-					ptr[1] = vtx[1];
-					ptr[2] = vtx[2];
-					vtx += 3;
-					ptr += 3;
-				}
-				while (++num < m_vnum);
+				ptr[0] = vtx[0];
+				ptr[1] = vtx[1];
+				ptr[2] = vtx[2];
+				vtx += 3;
+				ptr += 3;
 			}
 		}
 
@@ -183,27 +176,21 @@ namespace ab2
 			// Two texture coordinates per entry, so n entries take n << 1 floats.
 			float* ptr = a_tex = (float*)AllocBuffer(n << 1);
 			m_tnum = n;
-			int num;
-			if ((num = 0) < m_tnum)
+			for (int i = 0; i < m_tnum; i++)
 			{
-				do
-				{
-					ptr[0] = tex[0];
-					ptr[1] = tex[1];
-					tex += 2;
-					ptr += 2;
-				}
-				while (++num < m_tnum);
+				ptr[0] = tex[0];
+				ptr[1] = tex[1];
+				tex += 2;
+				ptr += 2;
 			}
 		}
 
 		public void Release()
 		{
-			GlTexture glTexture = m_tex;
-			if (glTexture != null)
+			if (m_tex != null)
 			{
-				glTexture.Release();
-				glTexture.Dispose();
+				m_tex.Release();
+				m_tex.Dispose();
 			}
 			m_tex = null;
 		}
