@@ -47,17 +47,17 @@ namespace ab2
 		/// </summary>
 		public override unsafe void Draw()
 		{
-			Gl.glEnable(2929u);
-			Gl.glEnable(3008u);
+			Gl.glEnable(Gl.GL_DEPTH_TEST);
+			Gl.glEnable(Gl.GL_ALPHA_TEST);
 			// Alpha test passes only fragments with alpha above 0, so fully transparent texels
 			// leave depth untouched.
-			Gl.glAlphaFunc(516u, 0f);
-			Gl.glMatrixMode(5889u);
+			Gl.glAlphaFunc(Gl.GL_GREATER, 0f);
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
 			Gl.glOrtho(0.0, 800.0, 600.0, 0.0, 0.1, 4000.0);
 			Glu.gluLookAt(0.0, 0.0, 1000.0, 0.0, 0.0, -1.0, 0.0, 1.0, 0.0);
-			Gl.glMatrixMode(5888u);
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
 			// Order is translate, then rotate X, Y, Z, then scale, so scaling applies to the model
@@ -71,21 +71,21 @@ namespace ab2
 			if (colDim != 0 && m_model.GetColor() != null)
 			{
 				Gl.glEnableClientState(32886u);
-				Gl.glColorPointer(colDim, 5126u, 0, (IntPtr)m_model.GetColor());
+				Gl.glColorPointer(colDim, Gl.GL_FLOAT, 0, (IntPtr)m_model.GetColor());
 			}
 			if (m_model.GetTexNum() != 0 && m_model.GetTexVertex() != null)
 			{
 				m_model.Bind();
-				Gl.glEnableClientState(32888u);
-				Gl.glTexCoordPointer(2, 5126u, 0, (IntPtr)m_model.GetTexVertex());
+				Gl.glEnableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
+				Gl.glTexCoordPointer(2, Gl.GL_FLOAT, 0, (IntPtr)m_model.GetTexVertex());
 			}
 			if (m_model.GetBlend() == Blend.ADD)
 			{
 				CAb2System.GetScr().BlendAddColorAlpha();
 			}
-			Gl.glVertexPointer(3, 5126u, 0, (IntPtr)m_model.GetVertex());
+			Gl.glVertexPointer(3, Gl.GL_FLOAT, 0, (IntPtr)m_model.GetVertex());
 			// Draws the index list as triangles with 32-bit unsigned indices.
-			Gl.glDrawElements(4u, m_model.GetIndexNum(), 5125u, (IntPtr)m_model.GetIndex());
+			Gl.glDrawElements(4u, m_model.GetIndexNum(), Gl.GL_UNSIGNED_INT, (IntPtr)m_model.GetIndex());
 			// Client states enabled above are disabled under the same conditions so later draws
 			// are not affected.
 			if (colDim != 0 && m_model.GetColor() != null)
@@ -95,17 +95,17 @@ namespace ab2
 			if (m_model.GetTexNum() != 0 && m_model.GetTexVertex() != null)
 			{
 				m_model.Unbind();
-				Gl.glDisableClientState(32888u);
+				Gl.glDisableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
 			}
 			// Color is reset to white and both matrices popped in reverse order, restoring the
 			// state seen on entry.
 			Gl.glColor3d(1.0, 1.0, 1.0);
 			Gl.glPopMatrix();
-			Gl.glMatrixMode(5889u);
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glPopMatrix();
-			Gl.glMatrixMode(5888u);
-			Gl.glDisable(2929u);
-			Gl.glDisable(3008u);
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+			Gl.glDisable(Gl.GL_DEPTH_TEST);
+			Gl.glDisable(Gl.GL_ALPHA_TEST);
 		}
 
 		protected override void Dispose(bool disposing)
