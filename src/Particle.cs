@@ -595,10 +595,9 @@ namespace ab2
 
             /// 存在時間
             var t = CAb2System.GetTimer().Time - this.m_t_start;
-            int ti;
             // A limit of zero or less means the generator never dies by time. It then dies only
             // through Kill or AllGenerateKill.
-            if ((ti = m_t_limit) > 0 && t > ti)
+            if (m_t_limit > 0 && t > m_t_limit)
             {
                 b_dead = true;
             }
@@ -607,7 +606,7 @@ namespace ab2
             t = CAb2System.GetTimer().Time - this.m_t_ago;
             // An interval of zero or less disables automatic emission. Particles then come only
             // from Play.
-            if ((ti = m_intrvl) > 0 && t > ti)
+            if (m_intrvl > 0 && t > m_intrvl)
             {
                 Add();
             }
@@ -1079,8 +1078,7 @@ namespace ab2
         /// </summary>
         public static void AllParticleKill()
         {
-            var p = ParticleCtrl.a_self; int i, l;
-            for (i = 0, l = p.Length; i < l; i++) p[i].Release();
+            for (int i = 0; i < a_self.Length; i++) a_self[i].Release();
         }
 
         /// <summary>
