@@ -38,40 +38,38 @@ namespace ab2
 		/// </summary>
 		private byte[] InnerRead(string filename, [MarshalAs(UnmanagedType.U1)] bool bRead)
 		{
-			string text2 = "";
-			string filename2 = string.Empty;
-			for (string text3 = FileSys.GetDirName(filename); text3.Length != 0; text3 = FileSys.GetDirName(text3))
+			string entry = "";
+			string lastEntry = string.Empty;
+			for (string dir = FileSys.GetDirName(filename); dir.Length != 0; dir = FileSys.GetDirName(dir))
 			{
 				// Stops if the directory name is not shorter than the path, which prevents looping
 				// forever at the root.
-				if (text3.Length >= filename.Length)
+				if (dir.Length >= filename.Length)
 				{
 					break;
 				}
-				string tempText = text3.Substring(0, text3.Length - 1);
-				string text5 = FileSys.GetPureFileName(filename);
-				if (text5 == null)
+				string name = FileSys.GetPureFileName(filename);
+				if (name == null)
 				{
 					return null;
 				}
-				if (filename2.Length == 0)
+				if (lastEntry.Length == 0)
 				{
-					text2 = text5;
+					entry = name;
 				}
 				else
 				{
-					text2 = filename2;
+					entry = lastEntry;
 				}
 
-				text3 = tempText;
-				string text4 = text3 + ExtName;
-				byte[] result = Read(text4, text2, bRead);
+				dir = dir.Substring(0, dir.Length - 1);
+				byte[] result = Read(dir + ExtName, entry, bRead);
 				if (result != null)
 				{
 					return result;
 				}
-				filename2 = text2;
-				filename = text3;
+				lastEntry = entry;
+				filename = dir;
 			}
 			return null;
 		}
@@ -129,14 +127,14 @@ namespace ab2
 		{
 			// Throws on a size above int.MaxValue instead of wrapping to a negative value.
 			byte[] array = new byte[checked((int)size)];
-			int num = acc.Read(array, (int)offset, size);
+			int read = acc.Read(array, (int)offset, size);
 			// A short read means the entry is truncated, so null is returned instead of partial
 			// data.
-			if (num != (int)size)
+			if (read != (int)size)
 			{
 				return null;
 			}
-			Module1.fk(array, (uint)num, enc);
+			Module1.fk(array, (uint)read, enc);
 			return array;
 		}
 
