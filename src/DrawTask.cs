@@ -38,31 +38,16 @@ namespace ab2
 		/// </summary>
 		private void Destroy()
 		{
-			int i = 0;
-			while (i < 28)
+			for (int i = 0; i < (int)Prio.DRAWLIST_NUM; i++)
 			{
-				using (List<DrawBase>.Enumerator enumerator = a_ot[i].GetEnumerator())
+				foreach (DrawBase sender in a_ot[i])
 				{
-					if (enumerator.MoveNext())
+					if (sender != null)
 					{
-						do
-						{
-							DrawBase sender = enumerator.Current;
-							if (sender != null)
-							{
-								((IDisposable)sender).Dispose();
-							}
-						}
-						while (enumerator.MoveNext());
+						sender.Dispose();
 					}
 				}
 				a_ot[i].Clear();
-				object obj = a_ot[i] as IDisposable;
-				if (obj != null)
-				{
-					((IDisposable)obj).Dispose();
-				}
-				i++;
 			}
 			a_ot = null;
 			m_cap.Release();
@@ -84,35 +69,18 @@ namespace ab2
 			// carries over into the next frame.
 			if (CAb2System.GetFrameSkip())
 			{
-				List<DrawBase>[] array = a_ot;
-				int num = 0;
-				int num2 = array.Length;
-				if (num < num2)
+				foreach (List<DrawBase> list in a_ot)
 				{
-					do
-					{
-						array[num].Clear();
-						num++;
-					}
-					while (num < num2);
+					list.Clear();
 				}
 			}
 			else
 			{
-				List<DrawBase>[] array2 = a_ot;
-				for (int j = 0; j < array2.Length; j++)
+				foreach (List<DrawBase> list in a_ot)
 				{
-					List<DrawBase> list = array2[j];
-					using (List<DrawBase>.Enumerator enumerator = list.GetEnumerator())
+					foreach (DrawBase d in list)
 					{
-						if (enumerator.MoveNext())
-						{
-							do
-							{
-								enumerator.Current.Draw();
-							}
-							while (enumerator.MoveNext());
-						}
+						d.Draw();
 					}
 					// Each layer is emptied after drawing; callers must queue their commands again
 					// every frame.
@@ -125,7 +93,7 @@ namespace ab2
 		public static void Draw(ModelData m, int x, int y, int z, float ax, float ay, float az, float sx, float sy, float sz)
 		{
 			// 3D models always go to layer 4, whatever priority the caller wants.
-			a_ot[4].Add(new Draw3D(m, x, y, z, ax, ay, az, sx, sy, sz));
+			a_ot[(int)Prio.OBJ_3D_00].Add(new Draw3D(m, x, y, z, ax, ay, az, sx, sy, sz));
 		}
 		public static void Draw(int n, int x, int y, int size, float scale, Prio prio, int a)
 		{
@@ -136,9 +104,9 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
 			a_ot[num].Add(new DrawDig(n, x, y, size, scale, a));
 		}
@@ -150,9 +118,9 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
 			a_ot[num].Add(new DrawDig(n, x, y, size, w, h, a));
 		}
@@ -190,9 +158,9 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
 			// The current blend mode is stored in the command when it is queued, so later SetBlend
 			// calls do not change it.
@@ -206,9 +174,9 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
 			a_ot[num].Add(new DrawTex(src, x, y, rect, 0, 1f, 0, 0, 255, size, m_blend));
 		}
@@ -220,9 +188,9 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
 			a_ot[num].Add(new DrawTex(src, x, y, rect, rad, rate, bx, by, alpha, null, m_blend));
 		}
@@ -254,11 +222,11 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
-			a_ot[num].Add(new DrawCode((int)n, x, y, -1, w, h, a));
+			a_ot[num].Add(new DrawCode(n, x, y, -1, w, h, a));
 		}
 
 		public static void DrawSCode(short n, int x, int y, int size, Prio prio, int a)
@@ -268,11 +236,11 @@ namespace ab2
 			{
 				num = 0;
 			}
-			else if ((int)prio >= 28)
+			else if ((int)prio >= (int)Prio.DRAWLIST_NUM)
 			{
-				num = 27;
+				num = (int)Prio.DRAWLIST_NUM - 1;
 			}
-			a_ot[num].Add(new DrawCode((int)n, x, y, size, 0, 0, a));
+			a_ot[num].Add(new DrawCode(n, x, y, size, 0, 0, a));
 		}
 
 		/// <summary>
@@ -282,20 +250,11 @@ namespace ab2
 		public static void DrawAndCapture(GlTexture t)
 		{
 			CAb2System.GetScr().BlendSrcAlpha();
-			List<DrawBase>[] array = a_ot;
-			for (int i = 0; i < array.Length; i++)
+			foreach (List<DrawBase> list in a_ot)
 			{
-				List<DrawBase> list = array[i];
-				using (List<DrawBase>.Enumerator enumerator = list.GetEnumerator())
+				foreach (DrawBase d in list)
 				{
-					if (enumerator.MoveNext())
-					{
-						do
-						{
-							enumerator.Current.Draw();
-						}
-						while (enumerator.MoveNext());
-					}
+					d.Draw();
 				}
 			}
 			// The previous capture is released before being replaced by the new screen surface.
@@ -308,20 +267,11 @@ namespace ab2
 		public static void DrawAndCapture()
 		{
 			CAb2System.GetScr().BlendSrcAlpha();
-			List<DrawBase>[] array = a_ot;
-			for (int i = 0; i < array.Length; i++)
+			foreach (List<DrawBase> list in a_ot)
 			{
-				List<DrawBase> list = array[i];
-				using (List<DrawBase>.Enumerator enumerator = list.GetEnumerator())
+				foreach (DrawBase d in list)
 				{
-					if (enumerator.MoveNext())
-					{
-						do
-						{
-							enumerator.Current.Draw();
-						}
-						while (enumerator.MoveNext());
-					}
+					d.Draw();
 				}
 			}
 			m_cap.Release();
@@ -428,9 +378,8 @@ namespace ab2
 		{
 			// All 28 layers exist before any instance or Draw call, so the Draw methods never see
 			// a null list.
-			a_ot = new List<DrawBase>[28];
-			int i;
-			for (i = 0; i < 28; i++)
+			a_ot = new List<DrawBase>[(int)Prio.DRAWLIST_NUM];
+			for (int i = 0; i < (int)Prio.DRAWLIST_NUM; i++)
 			{
 				a_ot[i] = new List<DrawBase>();
 			}
