@@ -48,30 +48,30 @@ namespace ab2
 		
 		public void Mul(Axis3 a, float v)
 		{
-			x = (float)((double)a.x * (double)v);
-			y = (float)((double)a.y * (double)v);
-			z = (float)((double)a.z * (double)v);
+			x = a.x * v;
+			y = a.y * v;
+			z = a.z * v;
 		}
 
 		public void Div(float v)
 		{
-			x = (float)((double)x / (double)v);
-			y = (float)((double)y / (double)v);
-			z = (float)((double)z / (double)v);
+			x = x / v;
+			y = y / v;
+			z = z / v;
 		}
 
 		public void Sub(Axis3 a)
 		{
-			x = (float)((double)x - (double)a.x);
-			y = (float)((double)y - (double)a.y);
-			z = (float)((double)z - (double)a.z);
+			x = x - a.x;
+			y = y - a.y;
+			z = z - a.z;
 		}
 
 		public void Pls(Axis3 a)
 		{
-			x = (float)((double)a.x + (double)x);
-			y = (float)((double)a.y + (double)y);
-			z = (float)((double)a.z + (double)z);
+			x = a.x + x;
+			y = a.y + y;
+			z = a.z + z;
 		}
 
 		public void op_AdditionAssignment(Axis3 a)
@@ -85,13 +85,8 @@ namespace ab2
 		/// </summary>
 		public void Range(Axis3 a, Axis3 r)
 		{
-		    Axis3 ta = null;
-		    Axis3 tmp = new Axis3();
-		    bool flag = false;
-		
-		    try
+			using (Axis3 ta = new Axis3())
 			{
-				ta = tmp;
 				ta.Mul(r, 2000f);
 				ta.Rand();
 				ta.Div(1000f);
@@ -100,16 +95,7 @@ namespace ab2
 				z = a.z;
 				Sub(r);
 				Pls(ta);
-				flag = true;
 			}
-			finally
-			{
-				if (!flag)
-				{
-					((System.IDisposable)ta).Dispose();
-				}
-			}
-			((System.IDisposable)ta).Dispose();
 		}
 
 		/// <summary>
@@ -118,9 +104,9 @@ namespace ab2
 		/// </summary>
 		public void Rand()
 		{
-			x = (float)(double)((uint)(int)CAb2System.GetRand().GetRand() % (uint)(x + 1.0));
-			y = (float)(double)((uint)(int)CAb2System.GetRand().GetRand() % (uint)(y + 1.0));
-			z = (float)(double)((uint)(int)CAb2System.GetRand().GetRand() % (uint)(z + 1.0));
+			x = (float)(double)(CAb2System.GetRand().GetRand() % (uint)(x + 1.0));
+			y = (float)(double)(CAb2System.GetRand().GetRand() % (uint)(y + 1.0));
+			z = (float)(double)(CAb2System.GetRand().GetRand() % (uint)(z + 1.0));
 		}
 		
 		//  $B%G%9%H%i%/%?(B
