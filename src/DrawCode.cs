@@ -20,10 +20,9 @@ namespace ab2
 
 		public override void Draw()
 		{
-			Size size = p_size;
-			if (size != null)
+			if (p_size != null)
 			{
-				CDrawString.Get().DrawCode((short)m_n, m_x, m_y, m_alpha, size);
+				CDrawString.Get().DrawCode((short)m_n, m_x, m_y, m_alpha, p_size);
 				return;
 			}
 			// Same size rule as DrawDig: 0 large, 1 medium, 2 small, anything else draws nothing.
@@ -43,12 +42,7 @@ namespace ab2
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing)
-			{
-				base.Dispose(true);
-				return;
-			}
-			base.Dispose(false);
+			base.Dispose(disposing);
 		}
 	}
 }

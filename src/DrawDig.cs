@@ -46,10 +46,9 @@ namespace ab2
 		{
 			// Set before either branch so the flag applies to the sized draw as well.
 			CDrawString.Get().SetPlus(b_plus);
-			Size size = p_size;
-			if (size != null)
+			if (p_size != null)
 			{
-				CDrawString.Get().DrawDigit(m_n, m_x, m_y, m_alpha, size);
+				CDrawString.Get().DrawDigit(m_n, m_x, m_y, m_alpha, p_size);
 				return;
 			}
 			switch (m_size)
@@ -68,12 +67,7 @@ namespace ab2
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing)
-			{
-				base.Dispose(true);
-				return;
-			}
-			base.Dispose(false);
+			base.Dispose(disposing);
 		}
 	}
 }

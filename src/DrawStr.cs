@@ -28,12 +28,7 @@ namespace ab2
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing)
-			{
-				base.Dispose(true);
-				return;
-			}
-			base.Dispose(false);
+			base.Dispose(disposing);
 		}
 	}
 }

@@ -22,29 +22,17 @@ namespace ab2
 
 		public DrawTex(ITexture src, int x, int y, Rect rect, int rad, float rate, int bx, int by, int alpha, Size size, Blend blend)
 		{
-			bool flag = false;
-			try
-			{
-				p_src = src;
-				p_rect = rect;
-				p_size = size;
-				m_x = x;
-				m_y = y;
-				m_rad = rad;
-				m_rate = rate;
-				m_bx = bx;
-				m_by = by;
-				ga = alpha;
-				m_blend = blend;
-				flag = true;
-			}
-			finally
-			{
-				if (!flag)
-				{
-					base.Dispose(true);
-				}
-			}
+			p_src = src;
+			p_rect = rect;
+			p_size = size;
+			m_x = x;
+			m_y = y;
+			m_rad = rad;
+			m_rate = rate;
+			m_bx = bx;
+			m_by = by;
+			ga = alpha;
+			m_blend = blend;
 		}
 
 		public override void Draw()
@@ -53,22 +41,20 @@ namespace ab2
 			{
 				return;
 			}
-			Size size = p_size;
 			// With a target size the texture is stretched and blending, rotation and scale are
 			// ignored.
-			if (size != null)
+			if (p_size != null)
 			{
-				int num = ga;
-				if (num < 255)
+				if (ga < 255)
 				{
-					CAb2System.GetScr().SetColor(255, 255, 255, num);
+					CAb2System.GetScr().SetColor(255, 255, 255, ga);
 					CAb2System.GetScr().Blt(p_src, m_x, m_y, p_rect, p_size);
 					// Color is reset to opaque white so later draws are not tinted by this alpha.
 					CAb2System.GetScr().SetColor(255, 255, 255, 255);
 				}
 				else
 				{
-					CAb2System.GetScr().Blt(p_src, m_x, m_y, p_rect, size);
+					CAb2System.GetScr().Blt(p_src, m_x, m_y, p_rect, p_size);
 				}
 				return;
 			}
@@ -85,16 +71,15 @@ namespace ab2
 				break;
 			case Blend.DODGE:
 				CAb2System.GetScr().Blend = true;
-				OpenGl.Gl.glBlendFunc(774u, 1u);
+				OpenGl.Gl.glBlendFunc(OpenGl.Gl.GL_DST_COLOR, OpenGl.Gl.GL_ONE);
 				break;
 			case Blend.ADD:
 				CAb2System.GetScr().BlendAddColorAlpha();
 				break;
 			}
-			int num2 = ga;
-			if (num2 < 255)
+			if (ga < 255)
 			{
-				CAb2System.GetScr().SetColor(255, 255, 255, num2);
+				CAb2System.GetScr().SetColor(255, 255, 255, ga);
 				CAb2System.GetScr().BltRotate(p_src, m_x, m_y, p_rect, m_rad, m_rate, m_bx, m_by);
 				CAb2System.GetScr().SetColor(255, 255, 255, 255);
 			}
@@ -106,12 +91,7 @@ namespace ab2
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing)
-			{
-				base.Dispose(true);
-				return;
-			}
-			base.Dispose(false);
+			base.Dispose(disposing);
 		}
 	}
 }

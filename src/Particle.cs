@@ -1373,14 +1373,7 @@ namespace ab2
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
-            {
-                base.Dispose(true);
-            }
-            else
-            {
-                base.Dispose(false);
-            }
+            base.Dispose(disposing);
         }
     }
 }
