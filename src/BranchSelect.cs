@@ -46,26 +46,25 @@ namespace ab2
         }
         public void SetWord(string str, int label)
         {
-            GlTexture tmp = new GlTexture();
-            CDrawString.Get();
-            CDrawString.MakeStringTexture( tmp, str);
-            this.l_word_tex.Add(tmp);
+            GlTexture tex = new GlTexture();
+            CDrawString.MakeStringTexture( tex, str);
+            this.l_word_tex.Add(tex);
             this.l_collision.Add(new Rect());
             this.l_num.Add(label);
             int num = l_word_tex.Count;
             // Rows sit at equal gaps: with 600 pixels and 2 choices, the tops are at 200 and 400.
             // All hit boxes are recalculated on every add.
-            int pos = (m_ye - m_ys) / (num + 1);
+            int gap = (m_ye - m_ys) / (num + 1);
             float px = m_x;
-            float ryt;
-            ryt = px + m_wordbg_off.Width;
-            float ty;
-            ty = m_wordbg_off.Height;
+            float right;
+            right = px + m_wordbg_off.Width;
+            float h;
+            h = m_wordbg_off.Height;
             int i;
             for (i = 0; i < num; i++)
             {
-                float pos_wk = m_ys + pos * (i + 1);
-                l_collision[i].SetRect(px, pos_wk, ryt, pos_wk + ty);
+                float pos_wk = m_ys + gap * (i + 1);
+                l_collision[i].SetRect(px, pos_wk, right, pos_wk + h);
             }
         }
         public int Exec()
@@ -96,16 +95,14 @@ namespace ab2
             }
             if (CAb2System.GetJoyPad(0).Press(PB.U))
             {
-                int tmp = m_cslct;
-                if (tmp < 0)
+                if (m_cslct < 0)
                 {
                     m_cslct = 0;
                 }
                 else
                 {
-                    int a = tmp - 1;
-                    m_cslct = a;
-                    if (a < 0)
+                    m_cslct = m_cslct - 1;
+                    if (m_cslct < 0)
                     {
                         m_cslct = num - 1;
                     }
@@ -113,16 +110,14 @@ namespace ab2
             }
             else if (CAb2System.GetJoyPad(0).Press(PB.D))
             {
-                int tmp = m_cslct;
-                if (tmp < 0)
+                if (m_cslct < 0)
                 {
                     m_cslct = 0;
                 }
                 else
                 {
-                    int a = tmp + 1;
-                    m_cslct = a;
-                    if (a >= num)
+                    m_cslct = m_cslct + 1;
+                    if (m_cslct >= num)
                     {
                         m_cslct = 0;
                     }
@@ -141,11 +136,11 @@ namespace ab2
         {
             int i,x,y;
             int num = l_word_tex.Count;
-            int pos = (m_ye - m_ys) / (num + 1);
+            int gap = (m_ye - m_ys) / (num + 1);
             for (i = 0; i < num; i++)
             {
                 int pos_wk;
-                pos_wk = m_ys + pos * (i + 1);
+                pos_wk = m_ys + gap * (i + 1);
                 if (i == m_mslct)
                 {
                     DrawTask.Draw(m_wordbg_on, m_x, pos_wk, Prio.WINDOW_00);
