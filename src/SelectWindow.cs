@@ -114,10 +114,8 @@ namespace ab2 {
 			(po as IDisposable).Dispose();
 		}
 		l_str_tex.Clear();
-		(l_str_tex as IDisposable)?.Dispose();
 
 		l_num.Clear();
-		(l_num as IDisposable)?.Dispose();
 
 		p_title_1.Release();
 		(p_title_1 as IDisposable).Dispose();
@@ -177,11 +175,9 @@ namespace ab2 {
 	public void TitleSet( string s, int a ) {
 		if( m_shdw_lv>0 ) {
 			p_str_tex_s.Release();
-			CDrawString.Get();
 			CDrawString.MakeStringTexCloudy( p_str_tex_s, s, m_shdw_col, m_shdw_lv );
 		}
 		p_str_tex.Release();
-		CDrawString.Get();
 		CDrawString.MakeStringTexture( p_str_tex, s );
 		if( (Title.NONE<=(Title)a)&&((Title)a<=Title.LINE_2) )
 		   m_title = a;
@@ -199,7 +195,6 @@ namespace ab2 {
 	public void AddChoice( string s ) {
 		GlTexture gs = new GlTexture();
 
-		CDrawString.Get();
 		CDrawString.MakeStringTexture(gs, s);
 		l_str_tex.Add(gs);
 
