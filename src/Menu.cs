@@ -677,58 +677,55 @@ namespace ab2
 					m_x = e_x;
 				}
 
-				float r3;
-				int n;
-				float t2;
-				float tmp;
+				float stack_h;
+				float dist;
+				float x;
 
-			    float t3 = t;
+			    float spread = t;
 				
 				// Opening spreads the items with t, and closing gathers them with 1 - t.
 				if (!b_open)
 				{
-					t3 = (float)(1d - t);
+					spread = (float)(1d - t);
 				}
 				
-				r3 = 0;
-				t2 = (float)(e_x - s_x);
+				stack_h = 0;
+				dist = (float)(e_x - s_x);
 
 				System.Collections.Generic.List<MenuItem>.Enumerator it = l_menu.GetEnumerator();
 				if(it.MoveNext())
 				{
-					double r = t3;
-					// Cubic easing of the vertical spread. t3=0.5 gives 0.125, so an item below a
-					// 40px item sits 5px lower. At t3=0 all items sit on m_y.
-					double y = (double)r * (double)r * (double)t3;
+					// Cubic easing of the vertical spread. spread=0.5 gives 0.125, so an item below
+					// a 40px item sits 5px lower. At spread=0 all items sit on m_y.
+					double ease = (double)spread * spread * spread;
 
 					do
 					{
 						MenuItem item = it.Current;
-						// t2 shrinks by a factor of t per item, so item k moves (e_x - s_x) *
+						// dist shrinks by a factor of t per item, so item k moves (e_x - s_x) *
 						// t^(k+1). With a distance of 100 and t=0.5 that gives 50, 25 and 12.5.
-						t2 = (float)((double)t2 * (double)t);
-						tmp = (float)((double)(float)m_x + (double)t2);
-						n = e_x;
-						float lim = n;
+						dist = (float)((double)dist * (double)t);
+						x = (float)((double)(float)m_x + (double)dist);
+						float lim = e_x;
 
 						// Clamp to e_x so that no item runs past the end point.
-						if (n > s_x)
+						if (e_x > s_x)
 						{
-							if (tmp > lim)
+							if (x > lim)
 							{
-								tmp = lim;
+								x = lim;
 							}
 						}
 						else
 						{
-							if (tmp < lim)
+							if (x < lim)
 							{
-								tmp = lim;
+								x = lim;
 							}
 						}
 
-						item.SetPos((int)((double)tmp), (int)(float)((float)m_y + (r3 * (y))));
-						r3 = (float)((float)item.GetH() + r3);
+						item.SetPos((int)((double)x), (int)(float)((float)m_y + (stack_h * ease)));
+						stack_h = (float)item.GetH() + stack_h;
 					}
 					while (it.MoveNext());
 				}
@@ -751,14 +748,12 @@ namespace ab2
 		{
 			// Ignored while moving or already open. Close likewise needs the menu to be open and
 			// still.
-			bool b_op = true;
-
 			if (!b_move)
 			{
 				if (!b_open)
 				{
 					MoveStart(xend, time);
-					b_open = b_op;
+					b_open = true;
 				}
 			}
 		}
@@ -766,11 +761,9 @@ namespace ab2
 		//  $B%/%m!<%:(J
 		public void Close(int xend, int time)
 		{
-			bool b_op = true;
-
 			if (!b_move)
 			{
-				if (b_open == b_op)
+				if (b_open)
 				{
 					MoveStart(xend, time);
 					b_open = false;
