@@ -495,7 +495,7 @@ namespace ab2
 		{
 			if (b_move)
 			{
-				float ty;
+				float x;
 
 				// Fraction of the move time elapsed. At 1 the move ends and the menu snaps to the
 				// end point.
@@ -509,16 +509,15 @@ namespace ab2
 				}
 
 				//  $B%S%5%J%*%j%F%0(B
-				int tsy = 0;
-				float tsx;
+				int stack_h = 0;
+				float extra_x;
 				float dy;
 				float dx;
 				// Each later item travels dx less per unit of t, which staggers their arrival.
 				// With an empty list dx is not finite, but the loop below never runs.
 				dx = (float)((double)(float)(e_x - s_x) / l_menu.Count);
-				tsx = e_x - s_x;
+				extra_x = e_x - s_x;
 				dy = (float)((double)(float)(e_y - s_y) * t);
-				tsy = 0;
 
 				System.Collections.Generic.List<MenuItem>.Enumerator it = l_menu.GetEnumerator();
 				if (it.MoveNext())
@@ -529,34 +528,32 @@ namespace ab2
 					do
 					{
 						MenuItem item = it.Current;
-						int lel = e_x;
-						float ltmp = lel;
-						int rig = s_x;
+						float end_x = e_x;
 						// Until the move ends, m_x still holds s_x. With s_x=0, e_x=100 and four
 						// items, dx=25. The first item moves at 200*t and arrives at t=0.5; the
 						// fourth moves at 125*t and arrives at t=0.8.
-						ty = (float)((float)m_x + (((double)ltmp + (double)tsx - (float)rig) * t));
+						x = (float)((float)m_x + (((double)end_x + (double)extra_x - (float)s_x) * t));
 
 						// Clamp so that no item passes e_x in the direction of travel.
-						if (lel > rig)
+						if (e_x > s_x)
 						{
-							if (ty > ltmp)
+							if (x > end_x)
 							{
-								ty = ltmp;
+								x = end_x;
 							}
 						}
 						else
 						{
-							if (ty < ltmp)
+							if (x < end_x)
 							{
-								ty = ltmp;
+								x = end_x;
 							}
 						}
 
 						//  $BF0$/(B
-						item.SetPos((int)((double)ty), s_y + off + tsy);
-						tsy = item.GetH() + tsy;
-						tsx = (float)((double)tsx - dx);
+						item.SetPos((int)((double)x), s_y + off + stack_h);
+						stack_h = item.GetH() + stack_h;
+						extra_x = (float)((double)extra_x - dx);
 					}
 					while (it.MoveNext());
 				}
