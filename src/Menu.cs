@@ -250,35 +250,16 @@ namespace ab2
 			// null, so items added afterwards draw nothing.
 			p_tex.Release();
 
-			System.IDisposable i = (System.IDisposable)p_tex;
-			if (i != null)
-			{
-				i.Dispose();
-			}
+			p_tex.Dispose();
 
 			p_tex = null;
 
-			System.Collections.Generic.List<MenuItem>.Enumerator it = l_menu.GetEnumerator();
-			if (it.MoveNext())
+			foreach (MenuItem item in l_menu)
 			{
-				do
-				{
-					MenuItem menuitem = it.Current;
-					System.IDisposable item = (System.IDisposable)menuitem;
-					if (item != null)
-					{
-						item.Dispose();
-					}
-				}
-				while(it.MoveNext());
+				item?.Dispose();
 			}
 
 			l_menu.Clear();
-			System.IDisposable sid = l_menu as System.IDisposable;
-			if (sid != null)
-			{
-				sid.Dispose();
-			}
 		}
 
 		//  $B0LCV@_Dj(B
