@@ -272,16 +272,10 @@ namespace ab2
 			// items at 100 and 120, and the next one at 150.
 			int ty = y;
 
-			System.Collections.Generic.List<MenuItem>.Enumerator it = l_menu.GetEnumerator();
-			if (it.MoveNext())
+			foreach (MenuItem item in l_menu)
 			{
-				do
-				{
-					MenuItem item = it.Current;
-					item.SetPos(m_x, ty);
-					ty = item.GetH() + ty;
-				}
-				while(it.MoveNext());
+				item.SetPos(m_x, ty);
+				ty = item.GetH() + ty;
 			}
 		}
 
@@ -360,14 +354,9 @@ namespace ab2
 
 			if ((draw_begin == 0) && (m_draw_max == 0))
 			{
-				System.Collections.Generic.List<MenuItem>.Enumerator it = l_menu.GetEnumerator();
-				if (it.MoveNext())
+				foreach (MenuItem item in l_menu)
 				{
-					do
-					{
-						it.Current.Draw();
-					}
-					while (it.MoveNext());
+					item.Draw();
 				}
 			}
 			else
@@ -622,15 +611,9 @@ namespace ab2
 			m_x = x;
 			m_y = y;
 		
-			System.Collections.Generic.List<MenuItem>.Enumerator it = l_menu.GetEnumerator();
-			if (it.MoveNext())
+			foreach (MenuItem item in l_menu)
 			{
-				do
-				{
-					MenuItem item = it.Current;
-					item.SetPos(m_x, m_y);
-				}
-				while (it.MoveNext());
+				item.SetPos(m_x, m_y);
 			}
 		}
 
