@@ -440,20 +440,7 @@ namespace ab2
 
 		public SideSlideMenu()
 		{
-		    bool flag = false;
-		
-		    try
-			{
-		        b_move = false;
-		        flag = true;
-		    }
-		    finally
-		    {
-		        if (!flag)
-		        {
-		            base.Dispose(true);
-		        }
-		    }
+		    b_move = false;
 		}
 
 		//  $B%G%9%H%i%/%?!<(B
@@ -555,14 +542,7 @@ namespace ab2
 
 		protected override void Dispose(bool a)
 		{
-		    if (a)
-			{
-		        base.Dispose(true);
-		    }
-		    else
-		    {
-		        base.Dispose(false);
-		    }
+		    base.Dispose(a);
 		}
 	}
 
@@ -581,21 +561,8 @@ namespace ab2
 
 		public LengthSlideMenu()
 		{
-			bool flag = false;
-			try
-			{
-				b_move = false;
-				b_open = false;
-
-				flag = true;
-			}
-			finally
-			{
-				if (!flag)
-				{
-					base.Dispose(true);
-				}
-			}
+			b_move = false;
+			b_open = false;
 		}
 
 		//   $B%G%9%H%i%/%?!<(B
@@ -746,14 +713,7 @@ namespace ab2
 
 		protected override void Dispose(bool a)
 		{
-			if (a)
-			{
-				base.Dispose(true);
-			}
-			else
-			{
-				base.Dispose(false);
-			}
+			base.Dispose(a);
 		}	
 	}
 
