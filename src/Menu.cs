@@ -744,21 +744,9 @@ namespace ab2
 		//  $B%G%9%H%i%/%?(B
 		private void Destroy()
 		{
-			System.IDisposable id = (System.IDisposable)p_tex;
-			if (id != null)
-			{
-				id.Dispose();
-			}
-			System.IDisposable ic = (System.IDisposable)p_color;
-			if (ic != null)
-			{
-				ic.Dispose();
-			}
-			System.IDisposable ip = (System.IDisposable)p_face;
-			if (ip != null)
-			{
-				ip.Dispose();
-			}
+			p_tex?.Dispose();
+			p_color?.Dispose();
+			p_face?.Dispose();
 		}
 
 		//  $B%F%/%9%A%c%m!<%I(JCLASS$BFb$GAH$`;EMM(J
@@ -897,18 +885,10 @@ namespace ab2
 		private void Destroy()
 		{
 			p_bg.Release();
-			System.IDisposable idb = (System.IDisposable)p_bg;
-			if (idb != null)
-			{
-				idb.Dispose();
-			}
+			p_bg.Dispose();
 
 			p_cllface.Release();
-			System.IDisposable idp = (System.IDisposable)p_cllface;
-			if (idp != null)
-			{
-				idp.Dispose();
-			}
+			p_cllface.Dispose();
 		}
 
 		//  $B>8A!EY2hA|A4BN(JSprite$BIA2h(B

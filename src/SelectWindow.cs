@@ -90,7 +90,7 @@ namespace ab2 {
 		// The texture keeps its own copy, so the surface can be released right after.
 		p_back.SetSurface( s );
 		s.Release();
-		(s as IDisposable).Dispose();
+		s.Dispose();
 
 		m_x = 0;
 		m_y = 0;
@@ -111,29 +111,29 @@ namespace ab2 {
 
 		foreach( GlTexture po in l_str_tex ) {
 			po.Release();
-			(po as IDisposable).Dispose();
+			po.Dispose();
 		}
 		l_str_tex.Clear();
 
 		l_num.Clear();
 
 		p_title_1.Release();
-		(p_title_1 as IDisposable).Dispose();
+		p_title_1.Dispose();
 
 		p_title_2.Release();
-		(p_title_2 as IDisposable).Dispose();
+		p_title_2.Dispose();
 
 		p_str_tex.Release();
-		(p_str_tex as IDisposable).Dispose();
+		p_str_tex.Dispose();
 
 		p_str_tex_s.Release();
-		(p_str_tex_s as IDisposable).Dispose();
+		p_str_tex_s.Dispose();
 
 		p_cursor.Release();
-		(p_cursor as IDisposable).Dispose();
+		p_cursor.Dispose();
 
 		p_back.Release();
-		(p_back as IDisposable).Dispose();
+		p_back.Dispose();
 
 	}
 
@@ -148,7 +148,7 @@ namespace ab2 {
 
 		foreach( GlTexture po in l_str_tex ) {
 			po.Release();
-			(po as IDisposable).Dispose();
+			po.Dispose();
 		}
 		l_str_tex.Clear();
 
