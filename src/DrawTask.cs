@@ -266,18 +266,7 @@ namespace ab2
 
 		public static void DrawAndCapture()
 		{
-			CAb2System.GetScr().BlendSrcAlpha();
-			foreach (List<DrawBase> list in a_ot)
-			{
-				foreach (DrawBase d in list)
-				{
-					d.Draw();
-				}
-			}
-			m_cap.Release();
-			m_cap = CAb2System.GetScr().GetSurface();
-			m_cap_tex.Release();
-			m_cap_tex.SetSurface(m_cap);
+			DrawAndCapture(m_cap_tex);
 		}
 
 		/// <summary>
