@@ -107,10 +107,5 @@ namespace ab2
 			Gl.glDisable(Gl.GL_DEPTH_TEST);
 			Gl.glDisable(Gl.GL_ALPHA_TEST);
 		}
-
-		protected override void Dispose(bool disposing)
-		{
-			base.Dispose(disposing);
-		}
 	}
 }

@@ -39,10 +39,5 @@ namespace ab2
 				break;
 			}
 		}
-
-		protected override void Dispose(bool disposing)
-		{
-			base.Dispose(disposing);
-		}
 	}
 }

@@ -64,10 +64,5 @@ namespace ab2
 				break;
 			}
 		}
-
-		protected override void Dispose(bool disposing)
-		{
-			base.Dispose(disposing);
-		}
 	}
 }

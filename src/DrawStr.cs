@@ -25,10 +25,5 @@ namespace ab2
 				CDrawString.Get().DrawString(true, b_shadow, p_str);
 			}
 		}
-
-		protected override void Dispose(bool disposing)
-		{
-			base.Dispose(disposing);
-		}
 	}
 }

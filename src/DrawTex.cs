@@ -88,10 +88,5 @@ namespace ab2
 				CAb2System.GetScr().BltRotate(p_src, m_x, m_y, p_rect, m_rad, m_rate, m_bx, m_by);
 			}
 		}
-
-		protected override void Dispose(bool disposing)
-		{
-			base.Dispose(disposing);
-		}
 	}
 }

@@ -539,11 +539,6 @@ namespace ab2
 		{
 		    return b_move;
 		}
-
-		protected override void Dispose(bool a)
-		{
-		    base.Dispose(a);
-		}
 	}
 
 	/// <summary>
@@ -710,11 +705,6 @@ namespace ab2
 		{
 			return b_open;
 		}
-
-		protected override void Dispose(bool a)
-		{
-			base.Dispose(a);
-		}	
 	}
 
 	/// <summary>

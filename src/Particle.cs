@@ -1367,13 +1367,5 @@ namespace ab2
             a_self = new CallParticleDraw[(int)ParticleCtrl.Prio.PRIO_NUM];
             for (int i = 0; i < a_self.Length; ++i) a_self[i] = new CallParticleDraw();
         }
-
-        /// <summary>
-        /// 開放
-        /// </summary>
-        protected override void Dispose(bool disposing)
-        {
-            base.Dispose(disposing);
-        }
     }
 }
